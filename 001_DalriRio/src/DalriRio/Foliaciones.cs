@@ -215,9 +215,8 @@ namespace DalriRio
 
             if (sRegresa.Length == 0)//Si no tiene nada el campo resultado es por que no se puedo jalar ningún folio
             {
-                // Runs whenever no folio came out, including after AGOTADO=1 was just written
-                // above.
-                Conexiones.EjecutaSentencia(cnxFolio, "UPDATE " + sTabla + " SET AGOTADO=0 WHERE " + sCampoCodigo + "='" + Comillas(CodigoDeConcepto) + "';");//No encontró serie activa, indicamos que todas estan agotadas
+                // Runs whenever no folio came out, and keeps the series flagged as exhausted.
+                Conexiones.EjecutaSentencia(cnxFolio, "UPDATE " + sTabla + " SET AGOTADO=1 WHERE " + sCampoCodigo + "='" + Comillas(CodigoDeConcepto) + "';");//No encontró serie activa, indicamos que todas estan agotadas
                 sRegresa = "";
                 sMensajeDevuelto = "Folio inválido para el concepto " + CodigoDeConcepto + ". Favor de avisar al supervisor";
             }
@@ -409,9 +408,8 @@ namespace DalriRio
             {
                 if (bnFol == true)
                 {
-                    // Runs for any empty result, including after AGOTADO=1 was written in this
-                    // same call.
-                    Conexiones.EjecutaSentencia(cnxFolio, "UPDATE " + sTabla + " SET AGOTADO=0 WHERE COD_CON='" + Comillas(CodigoDeConcepto) + "';");//No encontró serie activa, indicamos que todas estan agotadas
+                    // Runs for any empty result, and keeps the series flagged as exhausted.
+                    Conexiones.EjecutaSentencia(cnxFolio, "UPDATE " + sTabla + " SET AGOTADO=1 WHERE COD_CON='" + Comillas(CodigoDeConcepto) + "';");//No encontró serie activa, indicamos que todas estan agotadas
                     // Only point-of-sale FACT gets the "exhausted invoice series" wording. Other
                     // concepts get the generic invalid-folio text.
                     if (TipoDeFoliacion == TipoDeFoliacion.Modulo_PuntoDeVenta && CodigoDeConcepto == "FACT") { sMensajeDevuelto = "Agotada serie de facturas " + CodigoDeConcepto + ". Favor de avisar al supervisor."; }

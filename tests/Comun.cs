@@ -1,0 +1,50 @@
+using System;
+using System.Data.Odbc;
+using Xunit;
+
+// Las clases guardan su estado en campos estáticos: las pruebas corren una a la vez.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Pruebas
+{
+    /// <summary>
+    /// Acceso directo a la base de prueba para preparar y leer filas; el DSN sale de PS_DSN, que pone basedatos/servidor.sh.
+    /// </summary>
+    internal static class Bd
+    {
+        internal static readonly string Cadena = "DSN=" + (Environment.GetEnvironmentVariable("PS_DSN") ?? "PuntoVentaPS");
+        internal const string CadenaInvalida = "DSN=NoExisteEsteDSN";
+
+        /// <summary>Ejecuta una sentencia con sus valores como parámetros "?".</summary>
+        internal static void Ejecutar(string sql, params object[] valores)
+        {
+            using (var cnx = new OdbcConnection(Cadena))
+            using (var cmd = new OdbcCommand(sql, cnx))
+            {
+                foreach (var v in valores) cmd.Parameters.AddWithValue("?", v ?? DBNull.Value);
+                cnx.Open();
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>Devuelve como texto la primera columna de la primera fila ("" si no hay).</summary>
+        internal static string Valor(string sql, params object[] valores)
+        {
+            using (var cnx = new OdbcConnection(Cadena))
+            using (var cmd = new OdbcCommand(sql, cnx))
+            {
+                foreach (var v in valores) cmd.Parameters.AddWithValue("?", v ?? DBNull.Value);
+                cnx.Open();
+                var r = cmd.ExecuteScalar();
+                return r == null || r == DBNull.Value ? "" : r.ToString();
+            }
+        }
+
+        /// <summary>Deja una sola fila de parámetros generales con la sucursal dada.</summary>
+        internal static void Sucursal(string sucursal)
+        {
+            Ejecutar("DELETE FROM tblParametrosGenerales");
+            if (sucursal != null) Ejecutar("INSERT INTO tblParametrosGenerales (COD_SUCU) VALUES (?)", sucursal);
+        }
+    }
+}
