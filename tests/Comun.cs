@@ -40,11 +40,17 @@ namespace Pruebas
             }
         }
 
+        /// <summary>Inserta una fila con los valores dados como parámetros.</summary>
+        internal static void Insertar(string tabla, string columnas, params object[] valores)
+        {
+            Ejecutar("INSERT INTO " + tabla + " (" + columnas + ") VALUES (" + string.Join(",", new string('?', valores.Length).ToCharArray()) + ")", valores);
+        }
+
         /// <summary>Deja una sola fila de parámetros generales con la sucursal dada.</summary>
         internal static void Sucursal(string sucursal)
         {
             Ejecutar("DELETE FROM tblParametrosGenerales");
-            if (sucursal != null) Ejecutar("INSERT INTO tblParametrosGenerales (COD_SUCU) VALUES (?)", sucursal);
+            if (sucursal != null) Insertar("tblParametrosGenerales", "COD_SUCU", sucursal);
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using PS_ConexionArtNet = PS_ConexionPrecioNet;
 
 
 namespace PS_ArticulosNet
@@ -205,7 +206,7 @@ namespace PS_ArticulosNet
             sCodigoPpalArticulo = CodigoPrincipalArticulo(CadenaDeConexion,sCodigoArticulo);
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -252,7 +253,7 @@ namespace PS_ArticulosNet
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
             // If the connection fails, the method returns true, meaning "passes", and the message
             // reports the connection error.
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -304,7 +305,7 @@ namespace PS_ArticulosNet
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
             // If the connection fails, the method returns false, meaning "not restricted", and the
             // message reports the connection error.
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -459,7 +460,7 @@ namespace PS_ArticulosNet
             CodigoDelSegmentable = CodigoPrincipalArticulo(CadenaDeConexion,CodigoDelSegmentable);
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -497,7 +498,7 @@ namespace PS_ArticulosNet
             sCodigoPpalArticulo = CodigoPrincipalArticulo(CadenaDeConexion,sCodigoArticulo);
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -636,7 +637,7 @@ namespace PS_ArticulosNet
             // whatever those checks found.
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -724,7 +725,7 @@ namespace PS_ArticulosNet
             sCodigoArticulo = CodigoPrincipalArticulo(CadenaDeConexion,sCodigoArticulo);
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -769,7 +770,7 @@ namespace PS_ArticulosNet
             string Resultado = "";
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 // On a connection failure this returns an empty string. Callers then run their
                 // queries with an empty code.
@@ -813,7 +814,7 @@ namespace PS_ArticulosNet
             string Campo = "";
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -936,7 +937,7 @@ namespace PS_ArticulosNet
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
             // If the connection fails, the method returns false. Callers that negate the result
             // will then treat the item as passing that check.
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";                                            
                 return Resultado;
@@ -1143,49 +1144,47 @@ namespace PS_ArticulosNet
             {
                 // Parámetro de validación: Devuelve true si existe algún movimiento
                 case 0:
-                    // These queries filter on the code as passed in, not on the principal code
-                    // resolved just above.
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL3 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL4 = "SELECT COUNT(*) AS REGISTROS FROM tblRenVentas WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL5 = "SELECT COUNT(*) AS REGISTROS FROM tblFacturasRen WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL6 = "SELECT COUNT(*) AS REGISTROS FROM tblComprasRen WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL3 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL4 = "SELECT COUNT(*) AS REGISTROS FROM tblRenVentas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL5 = "SELECT COUNT(*) AS REGISTROS FROM tblFacturasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL6 = "SELECT COUNT(*) AS REGISTROS FROM tblComprasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de almacén
                 case 1:
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL3 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL3 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen capas de costos.
                 case 2:
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de entradas a almacén
                 case 3:
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen INNER JOIN tblGralAlmacen ON tblRenAlmacen.REF_MOV=tblGralAlmacen.REF_MOV AND CON_GRL='EALM' WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen INNER JOIN tblGralAlmacen ON tblRenAlmacen.REF_MOV=tblGralAlmacen.REF_MOV AND CON_GRL='EALM' WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de salidas a almacén.
                 case 4:
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen INNER JOIN tblGralAlmacen ON tblRenAlmacen.REF_MOV=tblGralAlmacen.REF_MOV AND CON_GRL='SALM' WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen INNER JOIN tblGralAlmacen ON tblRenAlmacen.REF_MOV=tblGralAlmacen.REF_MOV AND CON_GRL='SALM' WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen ventas.
                 case 5:
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenVentas WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
-                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblFacturasRen WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenVentas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
+                    u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblFacturasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de compras.
                 case 6:
-                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblComprasRen WHERE (COD1_ART='" + TextoSql(sCodigoArticulo) + "');";
+                    u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblComprasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
             }
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
             // The connection is opened only after the queries are built. On failure the method
             // returns false, meaning "no movements".
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
@@ -1285,7 +1284,7 @@ namespace PS_ArticulosNet
             string Resultado = "";
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            if (myConexion.State == System.Data.ConnectionState.Closed)
+            if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return Resultado;
