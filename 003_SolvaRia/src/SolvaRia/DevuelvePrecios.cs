@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using LansaNixDLL;
 using PS_FormatosPreNet;
-using PS_Articulos;
+using PS_Articulos = PS_ArticulosNet;
 using PS_ConexionPrecioNet;
 
 namespace SolvaRia

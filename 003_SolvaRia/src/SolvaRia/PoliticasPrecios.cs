@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.Common;
+using PS_Articulos = PS_ArticulosNet;
 
 namespace SolvaRia
 {
