@@ -46,6 +46,27 @@ namespace Pruebas
             Ejecutar("INSERT INTO " + tabla + " (" + columnas + ") VALUES (" + string.Join(",", new string('?', valores.Length).ToCharArray()) + ")", valores);
         }
 
+        /// <summary>Deja una sola fila de parámetros generales con los ajustes de precios dados.</summary>
+        internal static void Parametros(int actualizarPrecios, int precioBase, int decimales, int truncar)
+        {
+            Ejecutar("DELETE FROM tblParametrosGenerales");
+            Insertar("tblParametrosGenerales", "COD_SUCU,ACT_PRECOM,PRECIO_BASE,PRECIO_DECIMAL,PRECIO_TRUNCAR", "S01", actualizarPrecios, precioBase, decimales, truncar);
+        }
+
+        /// <summary>Define (o redefine) un impuesto.</summary>
+        internal static void Impuesto(int codigo, decimal porcentaje, int gravable)
+        {
+            Ejecutar("DELETE FROM tblImpuestos WHERE COD_IMP=?", codigo);
+            Insertar("tblImpuestos", "COD_IMP,POR_IMP,GRAVA_IMP", codigo, porcentaje, gravable);
+        }
+
+        /// <summary>Un artículo del catálogo con sus impuestos y su unidad base PZA con precios sin y con impuesto.</summary>
+        internal static void Articulo(string codigo, int impuesto1, int impuesto2, decimal precio, decimal precioConImpuesto)
+        {
+            Insertar("tblCatArticulos", "COD1_ART,COD_IMP,IMP2_ART", codigo, impuesto1, impuesto2);
+            Insertar("tblUndCosPreArt", "COD_UND,COD1_ART,EQV_UND,PRE_UND,PRE_IVA", "PZA", codigo, 1, precio, precioConImpuesto);
+        }
+
         /// <summary>Deja una sola fila de parámetros generales con la sucursal dada.</summary>
         internal static void Sucursal(string sucursal)
         {

@@ -107,12 +107,11 @@ namespace SolvaRia
                 ArregloComprasPreciosAux[10, I1] = "0";
                 ArregloComprasPreciosAux[11, I1] = dImpuesto.ToString();
 
+                dPorcentajeUtilidad = 0;
                 registrosSQL = new DataTable();
                 registrosSQL = Conexiones.DevuelveDataTable(cnx, "SELECT PTO_MAR FROM tblCatArticulos WHERE COD1_ART='" + Formatos.EscaparCadenaSQL(sCodigoArticulo) + "';");
                 if (registrosSQL.Rows.Count != 0)
                 {
-                    // If the article is not found, dPorcentajeUtilidad keeps the value from the
-                    // previous line.
                     dPorcentajeUtilidad = Convert.ToDecimal(registrosSQL.Rows[0]["PTO_MAR"].ToString());
                 }
                 //se liberan los recursos

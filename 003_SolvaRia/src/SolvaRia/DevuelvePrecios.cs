@@ -317,7 +317,7 @@ namespace SolvaRia
                 
                 System.Data.Common.DbConnection conexionDB = null;
                 conexionDB = Conexiones.Conexion(CadenaDeConexion);
-                if (conexionDB.State == System.Data.ConnectionState.Closed)
+                if (conexionDB == null || conexionDB.State == System.Data.ConnectionState.Closed)
                 {
                     DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return lRes;
@@ -381,7 +381,7 @@ namespace SolvaRia
                 {
                     System.Data.Common.DbConnection conexionDB2 = null;
                     conexionDB2 = Conexiones.Conexion(CadenaDeConexion);
-                    if (conexionDB2.State == System.Data.ConnectionState.Closed)
+                    if (conexionDB2 == null || conexionDB2.State == System.Data.ConnectionState.Closed)
                     {
                         DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                         return lRes;
@@ -470,13 +470,13 @@ namespace SolvaRia
                 //'++ ESTA CHECADA LA VOLVEREMOS A HACER SI EL PRECIO ES MODIFICADO POR OFERTA O LISTA DE 
                 //'++ PRECIOS
                 //'++ June 18/2018 --ADDED PARAMETERS FOR TAX TYPES
-                if (CodImpuesto1 == -1 || iCodigoImpuesto2 == -1)
+                if (CodImpuesto1 == -1 || CodImpuesto2 == -1)
                 {
                     lRes = PoliticasPrecios.RecalcularPrecioPorParametros(CadenaDeConexion, CodigoDeArticulo, cPrecioSinImpuesto, PrecioConImpt, ImpuestoPorImporte);
                 }
                 else
                 {
-                    lRes = PoliticasPrecios.RecalcularPrecioPorParametros(CadenaDeConexion, cPrecioSinImpuesto, PrecioConImpt, ImpuestoPorImporte, iCodigoImpuesto1, iCodigoImpuesto2);
+                    lRes = PoliticasPrecios.RecalcularPrecioPorParametros(CadenaDeConexion, cPrecioSinImpuesto, PrecioConImpt, ImpuestoPorImporte, CodImpuesto1, CodImpuesto2);
                 }
                     
                 // The results come from the policy object whatever lRes says.
@@ -489,13 +489,12 @@ namespace SolvaRia
             }
 
             /// <summary>
-            /// Always returns false; the result of the full call is thrown away, so callers must
-            /// read the properties instead.
+            /// Same as the full call with no unit, which then takes the base unit.
             /// </summary>
             public bool DevuelvePrecioDeOferta(string CadenaDeConexion, string CodigoDeArticulo,  string OfertaActiva, string CodigoDeCliente)
             {
                 bool lRes = false;
-                DevuelvePrecioDeOferta(CadenaDeConexion, CodigoDeArticulo, OfertaActiva, CodigoDeCliente, "");
+                lRes = DevuelvePrecioDeOferta(CadenaDeConexion, CodigoDeArticulo, OfertaActiva, CodigoDeCliente, "");
                 return lRes; 
             }
 
@@ -585,7 +584,7 @@ namespace SolvaRia
 
                 System.Data.Common.DbConnection conexionDB = null;
                 conexionDB = Conexiones.Conexion(CadenaDeConexion);
-                if (conexionDB.State == System.Data.ConnectionState.Closed)
+                if (conexionDB == null || conexionDB.State == System.Data.ConnectionState.Closed)
                 {
                     DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return lRes;
@@ -693,7 +692,7 @@ namespace SolvaRia
                 System.Data.Common.DbConnection conexionDB2 = null;
                 conexionDB2 = Conexiones.Conexion(CadenaDeConexion);
                 bManejadorBaseDatos = Conexiones.DevuelveManejadorBaseDeDatos(CadenaDeConexion);
-                if (conexionDB2.State == System.Data.ConnectionState.Closed)
+                if (conexionDB2 == null || conexionDB2.State == System.Data.ConnectionState.Closed)
                 {
                     DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return lRes;
@@ -865,7 +864,7 @@ namespace SolvaRia
                     System.Data.Common.DbConnection conexionDB = null;
                     conexionDB = Conexiones.Conexion(CadenaDeConexion);
                     bManejadorBaseDatos = Conexiones.DevuelveManejadorBaseDeDatos(CadenaDeConexion);
-                    if (conexionDB.State == System.Data.ConnectionState.Closed)
+                    if (conexionDB == null || conexionDB.State == System.Data.ConnectionState.Closed)
                     {
                         DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                         bResError = 1;
@@ -1043,14 +1042,14 @@ namespace SolvaRia
                                 // Volume prices are only looked up for quantities above 1.
                                 if (CantidadDeArticulo> 1)
                                 {
-                                    sConsulta = "SELECT PRE_ART,PRE_IVA,CAN_VOL FROM tblPrecVolum WHERE COD1_ART=@p0 AND COD_UND=@p1 ORDER BY CAN_VOL DESC;";
+                                    sConsulta = "SELECT PRE_ART,PRE_IVA,CAN_VOL FROM tblPrecVolum WHERE COD1_ART=@p0 AND COD_UND=@p1 ORDER BY CAN_VOL;";
                                     tuplaPrecioVol = ConsultaTabla(conexionDB, sConsulta, sEvalCodContenido, UnidadSalida);
                                     if(tuplaPrecioVol.Rows.Count>0)
                                     {
-                                        // Rows are sorted with the largest CAN_VOL first; the
+                                        // Rows are sorted with the smallest CAN_VOL first; the
                                         // first row sets the start only if the quantity reaches
-                                        // its break, so a quantity below the largest break gets no
-                                        // volume price at all.
+                                        // its break, so a quantity below the smallest break gets
+                                        // no volume price at all.
                                         if(CantidadDeArticulo >= Convert.ToDecimal(tuplaPrecioVol.Rows[0]["CAN_VOL"].ToString()))
                                         {
                                             //++ Verificaremos cuales precios se obtienen por volumenes y establecemos uno como predeterminado
@@ -1060,12 +1059,10 @@ namespace SolvaRia
                                         
                                             for (int i = 0; i < tuplaPrecioVol.Rows.Count; i++)
                                             {          
-                                                // Compares the net price of each row against
-                                                // cPrecioVolum2, which holds the gross price, so a
-                                                // lower row is taken only when its net is below the
-                                                // current gross.
+                                                // A reached break replaces the current one only when
+                                                // its net price is lower.
                                                 if (CantidadDeArticulo >= Convert.ToDecimal(tuplaPrecioVol.Rows[i]["CAN_VOL"].ToString()) 
-                                                    && cPrecioVolum2 > Convert.ToDecimal(tuplaPrecioVol.Rows[i]["PRE_ART"].ToString())*cTipoDeCambioArticulo)
+                                                    && cPrecioVolum > Convert.ToDecimal(tuplaPrecioVol.Rows[i]["PRE_ART"].ToString())*cTipoDeCambioArticulo)
                                                 {
                                                     cPrecioVolum = Convert.ToDecimal(tuplaPrecioVol.Rows[i]["PRE_ART"].ToString())*cTipoDeCambioArticulo;
                                                     cPrecioVolum2 = Convert.ToDecimal(tuplaPrecioVol.Rows[i]["PRE_IVA"].ToString())*cTipoDeCambioArticulo;
@@ -1212,7 +1209,7 @@ namespace SolvaRia
                 bool lRes = false;
                 System.Data.Common.DbConnection conexionDB = null;
                 conexionDB = Conexiones.Conexion(CadenaDeConexion);
-                if (conexionDB.State == System.Data.ConnectionState.Closed)
+                if (conexionDB == null || conexionDB.State == System.Data.ConnectionState.Closed)
                 {
                     DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return lRes;
@@ -1296,7 +1293,7 @@ namespace SolvaRia
 
                 System.Data.Common.DbConnection conexionDB = null;
                 conexionDB = Conexiones.Conexion(CadenaDeConexion);
-                if (conexionDB.State == System.Data.ConnectionState.Closed)
+                if (conexionDB == null || conexionDB.State == System.Data.ConnectionState.Closed)
                 {
                     DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return cFormulaDevuelta;

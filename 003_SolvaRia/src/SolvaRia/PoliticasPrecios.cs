@@ -116,11 +116,10 @@ namespace SolvaRia
                 Boolean bImpuestoGravable2 = false;
                 byte bytDecimalesBasePrecio = 0;
                 byte bytDecimalesParaPrecio = 0;
-                // These locals have the same names as the static fields and hide them. The static
-                // PorcentajeImpuesto1 and PorcentajeImpuesto2 properties are therefore never
-                // written by this method.
-                decimal cPorcentajeImpuesto1 = 0;
-                decimal cPorcentajeImpuesto2 = 0;
+                // The tax rates go to the static fields that PorcentajeImpuesto1 and
+                // PorcentajeImpuesto2 read.
+                cPorcentajeImpuesto1 = 0;
+                cPorcentajeImpuesto2 = 0;
                 DataTable dtbImpuestos;
                 DbConnection oConn = null;
 
@@ -128,7 +127,7 @@ namespace SolvaRia
                 oConn = PS_ConexionPrecioNet.Conexiones.Conexion(CadenaDeConexion);
                 // A connection that comes back closed ends the call with false and a message. In
                 // that case, the shared prices are left unchanged.
-                if (oConn.State == System.Data.ConnectionState.Closed)
+                if (oConn == null || oConn.State == System.Data.ConnectionState.Closed)
                 {
                     PoliticasPrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return bRetorno;
@@ -185,6 +184,7 @@ namespace SolvaRia
                 }
                 dtbDatos.Clear();
                 dtbDatos.Dispose();
+                bImpuestoGravable = bImpuestoGravable1;
                 
                 //CERRAMOS CONEXION
                 oConn.Close();
@@ -385,7 +385,7 @@ namespace SolvaRia
                 bPRI_GRAVABLE = oArticulo.Impuesto1Gravable;
                 decIMPUESTO1 = oArticulo.PorcentajeImpuesto1;
                 decIMPUESTO2 = oArticulo.PorcentajeImpuesto2;
-                iCodigoDeMoneda = oArticulo.CodigoDeMoneda;
+                iCodigoMonedaArticulo = iCodigoDeMoneda = oArticulo.CodigoDeMoneda;
                 
                 // With a fixed tax amount, the discount is applied to the price with tax after it
                 // has been built. Without one, the discount is applied to the before-tax price.
@@ -503,7 +503,7 @@ namespace SolvaRia
                 bPRI_GRAVABLE = oArticulo.Impuesto1Gravable;
                 decIMPUESTO1 = oArticulo.PorcentajeImpuesto1;
                 decIMPUESTO2 = oArticulo.PorcentajeImpuesto2;
-                iCodigoDeMoneda = oArticulo.CodigoDeMoneda;
+                iCodigoMonedaArticulo = iCodigoDeMoneda = oArticulo.CodigoDeMoneda;
                 decTipoDeCambio = oArticulo.TipoDeCambio;
                 //MultiplicamosXTipoDeCambio el precio
                 PrecioNuevoConImpuesto = PrecioNuevoConImpuesto * decTipoDeCambio;
@@ -668,7 +668,7 @@ namespace SolvaRia
             {
                 //ABRIMOS CONEXION
                 DbConnection oConn = null; oConn = PS_ConexionPrecioNet.Conexiones.Conexion(CadenaDeConexion);
-                if (oConn.State == System.Data.ConnectionState.Closed)
+                if (oConn == null || oConn.State == System.Data.ConnectionState.Closed)
                 {
                     PoliticasPrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                     return false;
@@ -725,7 +725,7 @@ namespace SolvaRia
             DbConnection oConn = null; oConn = PS_ConexionPrecioNet.Conexiones.Conexion(CadenaDeConexion);
             // On a connection failure, only the message is set and the cost keeps its previous
             // value. The caller carries on regardless.
-            if (oConn.State == System.Data.ConnectionState.Closed)
+            if (oConn == null || oConn.State == System.Data.ConnectionState.Closed)
             {
                 PoliticasPrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return;
