@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Arranca un servidor MariaDB privado (datos y socket en una carpeta temporal, sin puerto TCP),
-# crea la base de datos con esquema.sql, escribe el odbc.ini de su DSN y, si se le dan argumentos,
+# crea la base de datos con esquema.sql y datos_demo.sql, escribe el odbc.ini de su DSN y, si se le dan argumentos,
 # los ejecuta con ODBCINI y PS_DSN puestos. Una segunda corrida reutiliza el servidor y recrea la base.
 # Uso: bash basedatos/servidor.sh [comando ...]
 set -euo pipefail
@@ -30,7 +30,7 @@ CREATE DATABASE $base CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'ps'@'localhost' IDENTIFIED BY 'ps';
 GRANT ALL ON $base.* TO 'ps'@'localhost';
 SQL
-mariadb --socket="$sock" -uroot "$base" <"$aqui/esquema.sql"
+cat "$aqui/esquema.sql" "$aqui/datos_demo.sql" | mariadb --socket="$sock" -uroot "$base"
 
 cat >"$dir/odbc.ini" <<INI
 [$PS_DSN]
