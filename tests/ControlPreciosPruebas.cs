@@ -50,6 +50,10 @@ namespace Pruebas
             }
             Assert.Equal(0m, Convert.ToDecimal(arreglo[4, 3]));
             Assert.Equal(30m, Convert.ToDecimal(arreglo[9, 3]));
+            // CRX no tiene fila en tblUndCosPreArt: sus precios quedan en 0, no los de la línea anterior.
+            arreglo = Recepcion("CR3", "40", "CRX", "50");
+            control.ActualizarPreciosDesdeRecepcion(Bd.Cadena, ref arreglo);
+            Assert.Equal(new[] { 0m, 0m }, new[] { Convert.ToDecimal(arreglo[9, 1]), Convert.ToDecimal(arreglo[10, 1]) });
 
             Bd.Parametros(2, 0, 2, 0);
             arreglo = Recepcion("CR1", "80");

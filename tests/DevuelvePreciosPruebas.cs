@@ -137,6 +137,9 @@ namespace Pruebas
             Assert.True(dp.CalculaPrecios_Impuestos(Bd.Cadena, "DL5", 105, 0, 5, 0, false, false, false, 5, 0));
             Assert.Equal(100m, dp.PrecioSinImpuestos);
             Assert.Equal(105m, dp.PrecioConImpuestos);
+            // El impuesto por importe que deja la política se devuelve en ImpuestoEnImporte.
+            Assert.True(dp.CalculaPrecios_Impuestos(Bd.Cadena, "DL1", 25.20m, 2, 16, 0, false, false, false, 16, 0));
+            Assert.Equal(2m, dp.ImpuestoEnImporte);
         }
 
         [Fact]
@@ -167,6 +170,9 @@ namespace Pruebas
             Assert.Equal(104.40m, dp.CalcularPrecioDeLista(Bd.Cadena, "CL1", "PZA", "L5", 100, 116));
             Assert.Equal(90m, dp.PrecioSinImpuestos);
             Assert.Equal(-1m, dp.CalcularPrecioDeLista(Bd.Cadena, "CL1", "PZA", "L9", 100, 116));
+            // La política de precios redondea el resultado de la fórmula: 38.1235 queda en 38.12 sin impuesto.
+            Bd.Insertar("tblPrecios", "COD1_ART,COD_UND,COD_LISTA,COD_PRECIO,FOR_PRECIO", "CL1", "PZA", 6, "L6", "PL * 0.95");
+            Assert.Equal(44.2192m, dp.CalcularPrecioDeLista(Bd.Cadena, "CL1", "PZA", "L6", 40.13m, 0));
         }
 
         [Fact]

@@ -143,6 +143,8 @@ namespace SolvaRia
 
                 //se realiza un calculo de precio sin descuento 
                 dPrecioUnitarioListaNvo = 0;
+                dPrecioUnitarioLista = 0;
+                dPrecioUnitarioListaNvaConImpuesto = 0;
                 if (dPorcentajeUtilidad > 0)
                 {
                     if (bytActualizarPrecios == 1)

@@ -482,7 +482,7 @@ namespace SolvaRia
                 // The results come from the policy object whatever lRes says.
                 cPrecioSinImpuesto = PoliticasPrecios.PrecioSinImpuesto;
                 cPrecioConImpuesto = PoliticasPrecios.PrecioConImpuesto;
-                ImpuestoPorImporte = PoliticasPrecios.ImpuestoEnImporte;
+                cImpuestoPorImporte = PoliticasPrecios.ImpuestoEnImporte;
                 PoliticasPrecios = null;
 
                 return lRes;
@@ -1378,8 +1378,7 @@ namespace SolvaRia
                     sEvalFormula = ConvFecha(sEvalAux, OprEvaluador);
                     sEvalMensaje = OprEvaluador.EvalEvaluar(ref sEvalFormula, ref iCodTmp, ref iCod2Tmp, ref sEvalError);
                     // When the evaluation fails, cPrecioSinImpuesto/cPrecioConImpuesto keep
-                    // whatever an earlier call left, and those are what the policy check uses and
-                    // what is returned.
+                    // whatever an earlier call left, and the policy check starts from those.
                     if (sEvalError == "" && iCod2Tmp != OprEvaluador.C_NULO)
                     {
                         // A formula result of zero gives zero prices rather than falling back to
@@ -1439,6 +1438,8 @@ namespace SolvaRia
 
                     PoliticasPrecios PoliticasPrecios = new PoliticasPrecios();
                     PoliticasPrecios.RecalcularPrecioPorParametros(CadenaDeConexion, CodigoDeArticulo, cPrecioSinImpuesto, cPrecioConImpuesto, cImpuestoPorImporte);
+                    cPrecioSinImpuesto = PoliticasPrecios.PrecioSinImpuesto;
+                    cPrecioConImpuesto = PoliticasPrecios.PrecioConImpuesto;
                     PoliticasPrecios = null;
 
                     cFormulaDevuelta = cPrecioConImpuesto;
