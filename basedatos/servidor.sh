@@ -25,6 +25,7 @@ if ! mariadb-admin --socket="$sock" -uroot ping >/dev/null 2>&1; then
 fi
 
 mariadb --socket="$sock" -uroot <<SQL
+SET GLOBAL sql_mode='ONLY_FULL_GROUP_BY,STRICT_TRANS_TABLES,ERROR_FOR_DIVISION_BY_ZERO,NO_AUTO_CREATE_USER,NO_ENGINE_SUBSTITUTION';
 DROP DATABASE IF EXISTS $base;
 CREATE DATABASE $base CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'ps'@'localhost' IDENTIFIED BY 'ps';

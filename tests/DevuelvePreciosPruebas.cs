@@ -23,6 +23,12 @@ namespace Pruebas
             Bd.Insertar("tblOfertasUni", "CVE_OFR,COD_UND,CANT_LIM", clave, "PZA", limite);
         }
 
+        /// <summary>Cuántas conexiones tiene abiertas el usuario de la base.</summary>
+        private static string Conexiones()
+        {
+            return Bd.Valor("SELECT COUNT(*) FROM information_schema.PROCESSLIST");
+        }
+
         private static void OfertaDeHoy(string clave, string articulo, string formula, int limite)
         {
             Oferta(clave, articulo, formula, limite, DateTime.Today.AddDays(-1), DateTime.Today.AddDays(1), DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1));
@@ -49,8 +55,11 @@ namespace Pruebas
 
             Assert.Equal(1, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "DP9", "PZA", 1));
             Assert.Equal("Artículo no Encontrado: DP9", DevuelvePrecios.MensajeDevuelto);
+            string conexiones = Conexiones();
             Assert.Equal(4, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "DP1", "CJA", 1));
             Assert.Equal("Unidad inventariable no definida", DevuelvePrecios.MensajeDevuelto);
+            // La conexión se cierra también cuando falta la unidad.
+            Assert.Equal(conexiones, Conexiones());
         }
 
         [Fact]
@@ -68,6 +77,12 @@ namespace Pruebas
             Assert.Equal(90m, dp.PrecioSinImpuestos);
             Assert.Equal(0, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "DV1", 3, "PZA", 1, 0, false));
             Assert.Equal(100m, dp.PrecioSinImpuestos);
+            // Un escalón alcanzado con neto mayor no reemplaza al de neto menor, aunque su neto quede bajo el bruto de éste.
+            Bd.Articulo("DV2", 16, 0, 100, 116);
+            Bd.Insertar("tblPrecVolum", "COD1_ART,COD_UND,PRE_ART,PRE_IVA,CAN_VOL", "DV2", "PZA", 90, 104.40m, 5);
+            Bd.Insertar("tblPrecVolum", "COD1_ART,COD_UND,PRE_ART,PRE_IVA,CAN_VOL", "DV2", "PZA", 95, 110.20m, 10);
+            Assert.Equal(0, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "DV2", 12, "PZA", 1, 0, false));
+            Assert.Equal(90m, dp.PrecioSinImpuestos);
         }
 
         [Fact]
@@ -99,6 +114,15 @@ namespace Pruebas
             Assert.Equal(0, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "DO1", 3, "PZA", 1, 0, false, true));
             Assert.Equal(100m, dp.PrecioSinImpuestos);
             Assert.Equal("Se ha excedido el número de artículos permitidos para la oferta OFDO1", DevuelvePrecios.MensajeDevuelto);
+
+            // En otra moneda, los costos de la fórmula se convierten como los precios: CR = 6 * 20.
+            Bd.Ejecutar("DELETE FROM tblMonedas WHERE COD_MON=?", 4);
+            Bd.Insertar("tblMonedas", "COD_MON,TIP_CAM", 4, 20);
+            Bd.Insertar("tblCatArticulos", "COD1_ART,COD_IMP,COD_MON", "DO3", 16, 4);
+            Bd.Insertar("tblUndCosPreArt", "COD_UND,COD1_ART,EQV_UND,PRE_UND,PRE_IVA,COS_REP", "PZA", "DO3", 1, 10, 11.60m, 6);
+            OfertaDeHoy("OFDO3", "DO3", "CR * 1.5", 0);
+            Assert.Equal(0, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "DO3", 1, "PZA", 1, 0, false, true));
+            Assert.Equal(180m, dp.PrecioSinImpuestos);
         }
 
         [Fact]
@@ -107,9 +131,10 @@ namespace Pruebas
             Bd.Articulo("TA100", 0, 0, 100, 100);
             Bd.Insertar("tblMontosTA", "CLAVE_TA", "TA100");
             Bd.Insertar("tblPrecios", "COD1_ART,COD_UND,COD_LISTA,COD_PRECIO,PRE_ART,PRE_IVA", "TA100", "PZA", 2, "L2", 50, 50);
-            string cliente = "";
+            string cliente = "", conexiones = Conexiones();
             Assert.Equal(0, dp.DevuelvePrecio(Bd.Cadena, ref cliente, "TA100", "PZA", 2));
             Assert.Equal(100m, dp.PrecioConImpuestos);
+            Assert.Equal(conexiones, Conexiones());
         }
 
         [Fact]
@@ -125,6 +150,9 @@ namespace Pruebas
             Assert.True(dp.DevuelvePrecioDeListaGrabado(Bd.Cadena, "DL1", 1, "", 110.20m));
             Assert.Equal(95m, dp.PrecioSinImpuestos);
             Assert.Equal("PZA", DevuelvePrecios.UnidadActual);
+            // El precio que fija la política manda también sobre la lista 2.
+            Assert.True(dp.DevuelvePrecioDeListaGrabado(Bd.Cadena, "DL1", 2, "PZA", 110.20m));
+            Assert.Equal(95m, dp.PrecioSinImpuestos);
             Assert.False(dp.DevuelvePrecioDeListaGrabado(Bd.Cadena, "DL9", 1, "PZA", 0));
 
             Assert.True(dp.CalculaPrecios_Impuestos(Bd.Cadena, "DL1", 116, 0, 16, 0, false, false, false));
@@ -149,12 +177,16 @@ namespace Pruebas
             OfertaDeHoy("OFDO2", "DO2", "PL - 10", 0);
             Bd.Insertar("tblOfertasAgr", "CVE_OFR,COD_AGR,CAT_AGR", "OFDO2", "GDO2", 1);
             Bd.Insertar("tblGpoClientes", "COD_AGR,COD_CLI", "GDO2", "CDO2");
+            // Costos NULL en la base: la oferta los toma como 0.
+            Bd.Ejecutar("UPDATE tblUndCosPreArt SET COS_REP=NULL, COS_UCO=NULL WHERE COD1_ART=?", "DO2");
             Assert.True(dp.DevuelvePrecioDeOferta(Bd.Cadena, "DO2", "OFDO2", "CDO2", "PZA"));
             Assert.Equal(90m, dp.PrecioSinImpuestos);
             Assert.Equal(104.40m, dp.PrecioConImpuestos);
             Assert.Equal(10m, dp.DescuentoAplicadoAlPrecio);
             Assert.True(dp.DevuelvePrecioDeOferta(Bd.Cadena, "DO2", "OFDO2", ""));
             Assert.False(dp.DevuelvePrecioDeOferta(Bd.Cadena, "DO2", "OFDO2", "CDOX"));
+            // Sin fila para la unidad no hay equivalencia; la oferta no aplica a esa unidad.
+            Assert.False(dp.DevuelvePrecioDeOferta(Bd.Cadena, "DO2", "OFDO2", "CDO2", "CJA"));
 
             Assert.True(dp.ValidarOfertaParaCliente(Bd.Cadena, "CDO2", "OFDO2"));
             Assert.False(dp.ValidarOfertaParaCliente(Bd.Cadena, "CDOX", "OFDO2"));

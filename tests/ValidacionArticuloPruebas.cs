@@ -226,7 +226,7 @@ namespace Pruebas
             Assert.True(val.ValidarCodigoParaSegmentable(Bd.Cadena, "SGB"));
             Assert.True(val.ValidarCodigoParaSegmentable(Bd.Cadena, "SGNUEVO"));
             Assert.False(val.ValidarCodigoParaSegmentable(Bd.Cadena, "SG2"));
-            Assert.Equal("Código no válido para segmentable", val.MensajeDevuelto);
+            Assert.Equal("El código ya está asignado a un artículo", val.MensajeDevuelto);
             Assert.False(val.ValidarCodigoParaSegmentable(Bd.Cadena, "SG1ALT"));
             Assert.False(val.ValidarCodigoParaSegmentable(Bd.Cadena, "VTADIA"));
             Assert.Equal("Artículo reservado", val.MensajeDevuelto);
@@ -271,7 +271,7 @@ namespace Pruebas
             Assert.False(val.ValidarMovimientos(Bd.CadenaInvalida, "X", PSValidacionDeMovimientos.Hay_Ventas));
             Assert.Equal(1, val.EmpresaDelArticulo(Bd.CadenaInvalida, "X"));
             Assert.Equal("", val.UnidadBaseDelArticuloCapturado(Bd.CadenaInvalida, "X"));
-            Assert.True(val.ValidarCodigoExtraEnBD(Bd.CadenaInvalida, "X", "Y"));
+            Assert.False(val.ValidarCodigoExtraEnBD(Bd.CadenaInvalida, "X", "Y"));
             Assert.False(val.ArticuloEstaRestringido(Bd.CadenaInvalida, "X"));
             Assert.False(val.ArticuloEsSegmentoDe(Bd.CadenaInvalida, "X", "Y"));
             Assert.Equal("", val.SegmentableDelArticulo(Bd.CadenaInvalida, "X"));

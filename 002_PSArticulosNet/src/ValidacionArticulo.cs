@@ -251,12 +251,12 @@ namespace PS_ArticulosNet
             string sArticulo="";
             System.Data.Common.DbConnection myConexion = null;
             myConexion = PS_ConexionArtNet.Conexiones.Conexion(CadenaDeConexion);
-            // If the connection fails, the method returns true, meaning "passes", and the message
-            // reports the connection error.
+            // If the connection fails, the code cannot be checked: the method returns false and
+            // the message reports the connection error.
             if (myConexion == null || myConexion.State == System.Data.ConnectionState.Closed)
             {
                 sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
-                return Resultado;
+                return false;
             }
             // Verifica existencia en tblCatArticulos
             sArticulo = PS_ConexionArtNet.Conexiones.DevuelveValorConSentencia(myConexion,
@@ -328,12 +328,12 @@ namespace PS_ArticulosNet
 
                     if (insSoloHoraInic.IndexOf('.') > -1)
                     {
-                        insSoloHoraInic.Substring(0, insSoloHoraInic.IndexOf('.'));
+                        insSoloHoraInic = insSoloHoraInic.Substring(0, insSoloHoraInic.IndexOf('.'));
                     }
 
                     if (insSoloHoraFin.IndexOf('.') > -1)
                     {
-                        insSoloHoraFin.Substring(0, insSoloHoraFin.IndexOf('.'));
+                        insSoloHoraFin = insSoloHoraFin.Substring(0, insSoloHoraFin.IndexOf('.'));
                     }
                     // HORA_INI and HORA_FIN are parsed from their text form. A value holding only
                     // a time gets today's date from Convert.ToDateTime, so the later comparisons
@@ -556,7 +556,7 @@ namespace PS_ArticulosNet
                     sMensajeDevuelto = "El código ya está asignado a un artículo";					
                 }
             }
-            if (Resultado == false)
+            if (bValido == false)
             {
                 sMensajeDevuelto = "Código no válido para segmentable";
             }
@@ -653,7 +653,7 @@ namespace PS_ArticulosNet
                 {
                     for (int i = 0; i < dtRecords.Rows.Count; i++)
                     {
-                        if (dtRecords.Rows[0]["COD_ART"].ToString() != CodigoDelSegmentable)
+                        if (dtRecords.Rows[i]["COD_ART"].ToString() != CodigoDelSegmentable)
                         {
                             bValido = false;
                             sMensajeDevuelto = "El artículo es segmento de otro segmentable";

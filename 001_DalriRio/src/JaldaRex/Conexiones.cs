@@ -76,8 +76,8 @@ namespace JaldaRex
 
                 //Resolvemos la cadena cuando viene de handheld
                 sVarDatos = sCadenaDeConexion.Split(';');
-                // Six or more fields take the user/password branch. Fewer fields fall back to a
-                // trusted connection with sBase and sServidor still empty.
+                // Six or more fields take the user/password branch. A string with fewer fields is
+                // an ordinary SqlClient string and is used as it came.
                 if (sVarDatos.Length >= 6)
                 {
                     // Drops the first 13 characters of field 5. If field 5 is shorter than 13
@@ -96,10 +96,10 @@ namespace JaldaRex
                 }
                 else
                 {
-                    sCadenaR = "Server=" + sBase + ";" + sServidor + ";Trusted_Connection=Yes;";
+                    sCadenaR = sCadenaDeConexion;
                 }
 
-                // From here on, the rebuilt string is the one opened and stored globally.
+                // From here on, this string is the one opened and stored globally.
                 sCadenaDeConexion = sCadenaR;
             }
             // Any failure in factory lookup or Open is swallowed. The caller gets null and must
@@ -195,9 +195,8 @@ namespace JaldaRex
             DbProviderFactory factory = null;
             byte bDataBase = 0;
 
-            // The provider is re-detected from the open connection's string. For code 3 this is
-            // the rebuilt string, which does not start with either known prefix, so it resolves to
-            // SqlClient again.
+            // The provider is re-detected from the open connection's string. For code 3 this
+            // string does not start with either known prefix, so it resolves to SqlClient again.
             bDataBase = DevuelveManejadorBaseDeDatos(cnxBaseDatos.ConnectionString);
             factory = DbProviderFactories.GetFactory(ManejadorSeleccionado(bDataBase));
             DbCommand cmdDynamic;

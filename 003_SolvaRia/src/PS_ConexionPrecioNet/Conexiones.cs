@@ -41,8 +41,8 @@ namespace PS_ConexionPrecioNet
 
         /// <summary>
         /// Opens a connection for the given handler code; 0 means detect it from the string. For
-        /// SqlClient the incoming string is rebuilt into a SqlClient-style string, so the original
-        /// text is never passed to the provider as is. Any exception is caught, and null is
+        /// SqlClient a string of six or more segments is rebuilt into a SqlClient-style string;
+        /// a shorter one is passed to the provider as is. Any exception is caught, and null is
         /// returned instead.
         /// </summary>
         public static DbConnection Conexion(string sCadenaDeConexion, byte bytManejadorBDEmpresas)
@@ -70,8 +70,8 @@ namespace PS_ConexionPrecioNet
             if (bytManejadorBDEmpresas == 3)
             {
                 // Segment positions are fixed. Segment 1 holds the password, 3 the user, 4 the
-                // provider part and 5 the data source. Fewer than six segments takes the
-                // integrated-security branch.
+                // provider part and 5 the data source. A string with fewer than six segments is an
+                // ordinary SqlClient string and is used as it came.
                 sCadenaSQL = sCadenaDeConexion.Split(sDelimitador1);
 
                 if (sCadenaSQL.Length >= 6)
@@ -92,11 +92,11 @@ namespace PS_ConexionPrecioNet
                 }
                 else
                 {
-                    sCadenaDeAcceso = "Server=" + sDataSource + ";" + sProviderSQL + ";" + "Trusted_Connection=Yes;";
+                    sCadenaDeAcceso = sCadenaDeConexion;
                 }
 
-                // From here on the rebuilt string is used both to open the connection and as the
-                // global string. Because it starts with "Server=", later handler detection on
+                // From here on this string is used both to open the connection and as the global
+                // string. It is neither Jet nor "DSN=", so later handler detection on
                 // cnx.ConnectionString still yields 3.
                 sCadenaDeConexion = sCadenaDeAcceso;
             }

@@ -128,8 +128,7 @@ namespace SolvaRia
                     // Otherwise the output array is too small or leaves empty columns.
                     registrosSQL = Conexiones.DevuelveDataTable(cnx, "SELECT COUNT(COD_LISTA) AS TOTLISTAS" +
                         " FROM tblPrecios" +
-                        " WHERE (COD1_ART='" + Formatos.EscaparCadenaSQL(sCodigoArticulo) + "') AND (COD_UND='" + Formatos.EscaparCadenaSQL(sUnidadMedida) + "') AND (COD_LISTA<>1)" +
-                        " ORDER BY COD1_ART;");
+                        " WHERE (COD1_ART='" + Formatos.EscaparCadenaSQL(sCodigoArticulo) + "') AND (COD_UND='" + Formatos.EscaparCadenaSQL(sUnidadMedida) + "') AND (COD_LISTA<>1);");
                     if (registrosSQL.Rows.Count != 0)
                     {
                         //Son las listas menos la lista 1

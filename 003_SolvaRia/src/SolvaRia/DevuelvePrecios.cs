@@ -376,8 +376,9 @@ namespace SolvaRia
                     return true;
                 }
 
-                // List 1 and below are the catalogue itself, so only higher lists are looked up.
-                if(CodigoDeLista > 1)
+                // List 1 and below are the catalogue itself, so only higher lists are looked up,
+                // and only when no policy gross price was given.
+                if(CodigoDeLista > 1 && PrecioModificadoConImpuesto <= 0)
                 {
                     System.Data.Common.DbConnection conexionDB2 = null;
                     conexionDB2 = Conexiones.Conexion(CadenaDeConexion);
@@ -386,8 +387,6 @@ namespace SolvaRia
                         DevuelvePrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                         return lRes;
                     }
-                    // The list lookup may overwrite cPrecioConImpto, including a policy override
-                    // applied above.
                     DevuelvePrecioDeLista(conexionDB2, sCodigo1, UnidadDeSalida, CodigoDeLista, ref cPrecioLista, ref cPrecioConImpto, cTipoDeCambioArticulo);
                     conexionDB2.Close();
                     conexionDB2.Dispose();
@@ -614,14 +613,13 @@ namespace SolvaRia
                     cPrecioConImpto = Convert.ToDecimal(tuplaUndCosPrec.Rows[0]["PRE_IVA"].ToString())* cTipoDeCambioArticulo;
                     cImpuestoPorImporte = Convert.ToDecimal(tuplaUndCosPrec.Rows[0]["IMPTO_IMP"].ToString()) * cTipoDeCambioArticulo;
                     cCostoPromedio = Convert.ToDecimal(tuplaUndCosPrec.Rows[0]["COS_PRO"].ToString())*cTipoDeCambioArticulo;
-                    // A DataRow field is never null (missing values are DBNull), so these checks
-                    // always pass and a DBNull value throws in Convert.ToDecimal.
-                    if (tuplaUndCosPrec.Rows[0]["COS_REP"] != null)
+                    // A NULL cost is DBNull in the row and goes to the evaluator as 0.
+                    if (tuplaUndCosPrec.Rows[0]["COS_REP"] != DBNull.Value)
                         sEvaDCosRepos = Convert.ToString(Convert.ToDecimal(tuplaUndCosPrec.Rows[0]["COS_REP"].ToString()) * cTipoDeCambioArticulo);
                     else
                         sEvaDCosRepos = "0";
 
-                    if (tuplaUndCosPrec.Rows[0]["COS_UCO"] != null)
+                    if (tuplaUndCosPrec.Rows[0]["COS_UCO"] != DBNull.Value)
                         sEvaDCostoComp = Convert.ToString(Convert.ToDecimal(tuplaUndCosPrec.Rows[0]["COS_UCO"].ToString()) * cTipoDeCambioArticulo);
                     else
                         sEvaDCostoComp = "0";
@@ -972,23 +970,25 @@ namespace SolvaRia
                             OprEvaluador.EvalModificarSimbolo(ref Precio2, ref sEvalF_ulPreSP);
 
                             // These conditions are always true (a field is never null), so
-                            // CP/CR/CUC are always set, using COS_PRO raw without the exchange
-                            // rate, unlike cCostoPromedio.
+                            // CP/CR/CUC are always set. The costs are converted by the exchange
+                            // rate like the prices; a NULL cost goes as "".
                             if (tuplaUndPreCos.Rows[0]["COS_PRO"].ToString() != "" || tuplaUndPreCos.Rows[0]["COS_PRO"] != null)
                             {
-                                sEvaDCostoComp = tuplaUndPreCos.Rows[0]["COS_PRO"].ToString();
+                                sEvaDCostoComp = cCostoPromedio.ToString();
                                 OprEvaluador.EvalModificarSimbolo(ref DCosPromedio, ref sEvaDCostoComp);
                             }
 
                             if (tuplaUndPreCos.Rows[0]["COS_REP"].ToString() != "" || tuplaUndPreCos.Rows[0]["COS_REP"] != null)
                             {
                                 sEvaDCosRepos = tuplaUndPreCos.Rows[0]["COS_REP"].ToString();
+                                if (sEvaDCosRepos != "") sEvaDCosRepos = Convert.ToString(Convert.ToDecimal(sEvaDCosRepos) * cTipoDeCambioArticulo);
                                 OprEvaluador.EvalModificarSimbolo(ref DCosRepos, ref sEvaDCosRepos);
                             }
                             
                             if (tuplaUndPreCos.Rows[0]["COS_UCO"].ToString()!="" || tuplaUndPreCos.Rows[0]["COS_UCO"] != null)
                             {
                                 string sEvaC_Uco = tuplaUndPreCos.Rows[0]["COS_UCO"].ToString();
+                                if (sEvaC_Uco != "") sEvaC_Uco = Convert.ToString(Convert.ToDecimal(sEvaC_Uco) * cTipoDeCambioArticulo);
                                 OprEvaluador.EvalModificarSimbolo(ref CUCosto, ref sEvaC_Uco);
                             }
 
@@ -1088,9 +1088,6 @@ namespace SolvaRia
                                 }
                                 else
                                 {
-                                    conexionDB.Close();
-                                    conexionDB.Dispose();
-                                
                                     //++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++
                                     //++ COMPARAR EL PRECIO CON OFERTA POR VOLUMEN Y CON OFERTA Y DESIDIR
                                     //++ CUÁL DE LOS TRES USAR PARA EL COBRO
@@ -1190,6 +1187,9 @@ namespace SolvaRia
                             }
 
                         }
+                        // Closed on every path: a missing unit, a top-up or an offer error too.
+                        conexionDB.Close();
+                        conexionDB.Dispose();
                     }
                     }
                 }
@@ -1729,11 +1729,11 @@ namespace SolvaRia
                         {
                             //'++ Verificar que no se haya excedido el numero de articulos a vender con esta oferta
                             int CantMinOfer = 0;
-                            int iEqv = Convert.ToInt32(Math.Truncate(Convert.ToDecimal(sEquivalenciaDeUnidad)));
+                            int iEqv = Convert.ToInt32(Math.Truncate(Convert.ToDecimal(sEquivalenciaDeUnidad == "" ? "0" : sEquivalenciaDeUnidad)));
                             // The unit equivalence is truncated to a whole number and matched as a
                             // unit code, so a limit row may be keyed either by the equivalence
-                            // (e.g. "12") or by the unit name itself. A non-numeric
-                            // sEquivalenciaDeUnidad throws here.
+                            // (e.g. "12") or by the unit name itself. An empty equivalence (no unit
+                            // row) counts as 0; any other non-numeric one throws here.
                             sCadena = "SELECT CANT_LIM FROM tblOfertasUni WHERE (CVE_OFR=@p0) AND (COD_UND='" + iEqv + "' OR COD_UND=@p1);";
 
                             tuplaOfertasUnd = ConsultaTabla(conexionDB, sCadena, sClaveDeLaOferta, sUnidadDelArticulo);

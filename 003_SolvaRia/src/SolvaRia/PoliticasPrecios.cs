@@ -464,18 +464,16 @@ namespace SolvaRia
                 
                 }
 
-                // The cost lookup only writes CostoArticulo. If no cost row is found, the previous
-                // value from an earlier call remains.
+                // The cost lookup only writes CostoArticulo, which is 0 when no cost row is found.
                 if (ValidarCosto)
                 {
                     //OBTENEMOS EL COSTO
                     this.CostoDelArticulo(CadenaDeConexion, CodigoDeArticulo, UnidadMovimiento, iCodigoDeMoneda);
                 }
                 
-                // The rounding and truncation rules run last and overwrite both prices. Its result
-                // is not checked, so this method always returns true.
-                RecalcularPrecioPorParametros(CadenaDeConexion, CodigoDeArticulo, cPrecioSinImpuesto, cPrecioConImpuesto,ImpuestoEnImporte);
-                bRetorno = true;
+                // The rounding and truncation rules run last and overwrite both prices. Without a
+                // connection they cannot run, and the method returns false.
+                bRetorno = RecalcularPrecioPorParametros(CadenaDeConexion, CodigoDeArticulo, cPrecioSinImpuesto, cPrecioConImpuesto,ImpuestoEnImporte);
                 return bRetorno;
             }
             #endregion
@@ -547,8 +545,8 @@ namespace SolvaRia
                 if (bRetorno)
                 {
                     // This runs only when validation passed. It applies the system rounding
-                    // settings to the prices computed above.
-                    RecalcularPrecioPorParametros(CadenaDeConexion,CodigoDeArticulo,cPrecioSinImpuesto, cPrecioConImpuesto, ImpuestoEnImporte);
+                    // settings to the prices computed above, and fails without a connection.
+                    bRetorno = RecalcularPrecioPorParametros(CadenaDeConexion,CodigoDeArticulo,cPrecioSinImpuesto, cPrecioConImpuesto, ImpuestoEnImporte);
                 }
                 return bRetorno;
             }
@@ -700,8 +698,7 @@ namespace SolvaRia
                 }
                 else
                 {
-                    // An unknown user is refused without setting a message, so MensajeDevuelto
-                    // keeps its earlier text.
+                    PoliticasPrecios.sMensajeDevuelto = "No se encontró el usuario o la contraseña es incorrecta";
                     bRetorno = false;
                 }
                 
@@ -730,6 +727,8 @@ namespace SolvaRia
                 PoliticasPrecios.sMensajeDevuelto = "No se pudo realizar la conexión con la base de datos";
                 return;
             }
+            // With no cost row the cost is 0, not an earlier call's cost converted again.
+            cCostoArticulo = 0;
             DataTable dtbCosto = new DataTable();
             dtbCosto = PS_ConexionPrecioNet.Conexiones.DevuelveDataTable(oConn, "SELECT COS_UCO FROM tblUndCosPreArt WHERE (COD1_ART='" + TextoSql(CodigoDeArticulo) + "' AND COD_UND='" + TextoSql(Unidad) + "');");
             if (dtbCosto.Rows.Count != 0)
