@@ -316,21 +316,21 @@ namespace DalriRio
                 {
                     if (Incrementar == true)//Verificamos que tengamos la necesidad de aumentar el folio
                     {
-                        int x;
-                        string tmp;
-                        x = sFolTmp.Length;//Revisamos que no pase de las digitos que puede tomar la serie
-                        tmp = SumaFolio(sFolTmp, 1);//Suma la serie hasta que alcanza el número de digitos
+                        int iDigitos;
+                        string sFolSig;
+                        iDigitos = sFolTmp.Length;//Revisamos que no pase de las digitos que puede tomar la serie
+                        sFolSig = SumaFolio(sFolTmp, 1);//Suma la serie hasta que alcanza el número de digitos
                         // The width grew, for example "999" becoming "1000", so the series is used
                         // up. Company 1 then still falls through to the concept table, but a
                         // higher company does not.
-                        if (x < tmp.Length)
+                        if (iDigitos < sFolSig.Length)
                         {
                             sFolTmp = "";
                             if (CodigoDeEmpresa > 1) { bnFol = false; }
                         }
                         else
                         {
-                            sFolTmp = tmp;//Le actualizo con el número que trae
+                            sFolTmp = sFolSig;//Le actualizo con el número que trae
                             //--
                             if (CodigoDeEmpresa == 1 || bConsec == true)
                             {
@@ -518,9 +518,9 @@ namespace DalriRio
             // real field names are.
             sSQL = "SELECT (" + CampoCodigo + ") AS COD_FOL,(" + CampoFolio + ") AS FOL_FOL FROM " + TablaFolio + " WHERE " + CampoCodigo + "='" + Comillas(CodigoConcepto) + "';";
             DataTable dttValor = Conexiones.DevuelveDataTable(cnxCon, sSQL);
-            foreach (DataRow rdrValor in dttValor.Rows)
+            foreach (DataRow drValor in dttValor.Rows)
             {
-                sFolActual = rdrValor["FOL_FOL"].ToString();
+                sFolActual = drValor["FOL_FOL"].ToString();
                 iDigitos = sFolActual.Length;
                 sFolSig = SumaFolio(sFolActual, 1);
                 if (iDigitos < sFolSig.Length)
@@ -571,7 +571,7 @@ namespace DalriRio
             iFolio = iFolio + Incremento;//Aumento el consecutivo
 
             //Despeus proceso con esto para rellenar con ceros y que alcanze el número de digitos que corresponde
-            sNuevoFolio = sNuevoFolio.PadLeft(iDigitos,System.Convert.ToChar("0"));
+            sNuevoFolio = sNuevoFolio.PadLeft(iDigitos, '0');
             // The zero format pads but never truncates. 999+1 with "000" gives "1000", which is
             // longer than the input. Callers compare lengths to detect that case.
             sFolio = iFolio.ToString(sNuevoFolio);//Recupero la parte numérica
@@ -590,9 +590,9 @@ namespace DalriRio
 
             for (i = Folio.Length; i > 0; i--)
             {
-                // The char code minus 48 maps '0'–'9' to 0–9. Any other character falls outside
-                // that range and stops the scan.
-                decSerie = System.Convert.ToChar(Folio.Substring(i - 1, 1)) - 48;
+                // Subtracting '0' maps '0'–'9' to 0–9. Any other character falls outside that
+                // range and stops the scan.
+                decSerie = Folio[i - 1] - '0';
                 if (decSerie < 0 || decSerie > 9)
                 {
                     break;

@@ -193,20 +193,20 @@ namespace JaldaRex
         {
             DbDataReader funcRegresa;
             DbProviderFactory factory = null;
-            byte bDataBase = 0;
+            byte bytManejadorDeBD = 0;
 
             // The provider is re-detected from the open connection's string. For code 3 this
             // string does not start with either known prefix, so it resolves to SqlClient again.
-            bDataBase = DevuelveManejadorBaseDeDatos(cnxBaseDatos.ConnectionString);
-            factory = DbProviderFactories.GetFactory(ManejadorSeleccionado(bDataBase));
-            DbCommand cmdDynamic;
-            cmdDynamic = factory.CreateCommand();
-            cmdDynamic.CommandText = sSentencia;
-            cmdDynamic.Connection = cnxBaseDatos;
+            bytManejadorDeBD = DevuelveManejadorBaseDeDatos(cnxBaseDatos.ConnectionString);
+            factory = DbProviderFactories.GetFactory(ManejadorSeleccionado(bytManejadorDeBD));
+            DbCommand cmdDinamico;
+            cmdDinamico = factory.CreateCommand();
+            cmdDinamico.CommandText = sSentencia;
+            cmdDinamico.Connection = cnxBaseDatos;
             // The reader stays bound to the connection. The caller must close it before running
             // another command on the same connection.
-            funcRegresa = cmdDynamic.ExecuteReader();
-            cmdDynamic.Dispose();
+            funcRegresa = cmdDinamico.ExecuteReader();
+            cmdDinamico.Dispose();
             return funcRegresa;
         }
         /// <summary>
@@ -217,24 +217,24 @@ namespace JaldaRex
         /// <returns>Regresa un DataTable</returns>
         public static DataTable DevuelveDataTable(DbConnection cnxBaseDatos, string sSentencia)
         {
-            DbDataAdapter funcRegresa;
+            DbDataAdapter adaptador;
             DataTable dtt;
             DbProviderFactory factory = null;
-            byte bDataBase = 0;
+            byte bytManejadorDeBD = 0;
 
-            bDataBase = DevuelveManejadorBaseDeDatos(cnxBaseDatos.ConnectionString);
-            factory = DbProviderFactories.GetFactory(ManejadorSeleccionado(bDataBase));
-            DbCommand cmdDynamic;
-            cmdDynamic = factory.CreateCommand();
-            cmdDynamic.CommandText = sSentencia;
-            cmdDynamic.Connection = cnxBaseDatos;
-            funcRegresa = factory.CreateDataAdapter();
-            funcRegresa.SelectCommand = cmdDynamic;
+            bytManejadorDeBD = DevuelveManejadorBaseDeDatos(cnxBaseDatos.ConnectionString);
+            factory = DbProviderFactories.GetFactory(ManejadorSeleccionado(bytManejadorDeBD));
+            DbCommand cmdDinamico;
+            cmdDinamico = factory.CreateCommand();
+            cmdDinamico.CommandText = sSentencia;
+            cmdDinamico.Connection = cnxBaseDatos;
+            adaptador = factory.CreateDataAdapter();
+            adaptador.SelectCommand = cmdDinamico;
             dtt = new DataTable();
             // Fill opens and closes the connection itself only if it was closed. Here the caller's
             // connection is expected to be open and stays open.
-            funcRegresa.Fill(dtt);
-            cmdDynamic.Dispose();
+            adaptador.Fill(dtt);
+            cmdDinamico.Dispose();
             return dtt;
         }
         /// <summary>
@@ -248,7 +248,7 @@ namespace JaldaRex
             // Returns column 0 of the last row read, as text. No rows gives "", and a DBNull value
             // also becomes "".
             string sRegresa = "";
-            string orrReg = "";
+            string sValorLeido = "";
             DbCommand cmdDinamico;
             DbDataReader rdrValorEncontrado;
             cmdDinamico = cnxBaseDatos.CreateCommand();
@@ -259,9 +259,9 @@ namespace JaldaRex
             {
                 while (rdrValorEncontrado.Read())
                 {
-                    orrReg = rdrValorEncontrado.GetValue(0).ToString();
+                    sValorLeido = rdrValorEncontrado.GetValue(0).ToString();
                 }
-                sRegresa = orrReg;
+                sRegresa = sValorLeido;
             }
             rdrValorEncontrado.Close();
             rdrValorEncontrado.Dispose();
