@@ -50,7 +50,6 @@ namespace PS_ConexionPrecioNet
             DbConnection cnxBaseDatos = null;
             DbProviderFactory fabricaProveedorBDEmpresas = null;
             string sCadenaDeAcceso = "";
-            string sCadenaAccesoTemporal = "";
             string sDataSource = "";
             string sProviderSQL = "";
             string sUserID = "";

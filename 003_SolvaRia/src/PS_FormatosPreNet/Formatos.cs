@@ -66,9 +66,9 @@ namespace PS_FormatosPreNet
         /// </summary>
         public static int Asc(string s)
         {
-            System.Text.ASCIIEncoding ascEncoding = new System.Text.ASCIIEncoding();
+            ASCIIEncoding ascEncoding = new ASCIIEncoding();
             byte[] byteArray = ascEncoding.GetBytes(s);
-            return (int)byteArray[0];
+            return byteArray[0];
         }
 
         public static char Chr(int c)
@@ -86,12 +86,7 @@ namespace PS_FormatosPreNet
 
         public static string ReemplazarCadena(string sCadenaOriginal, string sCadenaBuscada, string sCadenaNueva)
         {
-            string sCadenaRetorno = sCadenaOriginal;
-
-            sCadenaRetorno = sCadenaRetorno.Replace(sCadenaBuscada, sCadenaNueva);
-
-            return sCadenaRetorno;
-
+            return sCadenaOriginal.Replace(sCadenaBuscada, sCadenaNueva);
         }
 
         /// <summary>

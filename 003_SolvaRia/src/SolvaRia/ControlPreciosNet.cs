@@ -92,7 +92,7 @@ namespace SolvaRia
                 // Goes through double before decimal, so the input text must parse as a double in
                 // the current culture.
                 Double fImpuesto = Convert.ToDouble(ArregloComprasPrecios[11, I1]);
-                dImpuesto = Convert.ToDecimal((decimal)fImpuesto);
+                dImpuesto = (decimal)fImpuesto;
 
                 ArregloComprasPreciosAux[0, I1] = sCodigoArticulo;
                 ArregloComprasPreciosAux[1, I1] = sUnidadMedida;

@@ -392,7 +392,7 @@ namespace SolvaRia
                     conexionDB2.Dispose();
                 }
                 
-                CalculaPrecios_Impuestos(CadenaDeConexion, sCodigo1, cPrecioConImpto, cImpuestoPorImporte, cPorcentajeImpuesto1, cPorcentajeImpuesto2, bImpuestoGravable, bImpuesto1EsIntegrado, bImpuesto2EsIntegrado); ;
+                CalculaPrecios_Impuestos(CadenaDeConexion, sCodigo1, cPrecioConImpto, cImpuestoPorImporte, cPorcentajeImpuesto1, cPorcentajeImpuesto2, bImpuestoGravable, bImpuesto1EsIntegrado, bImpuesto2EsIntegrado);
                 lRes = true;
 
                 return lRes;
@@ -543,7 +543,7 @@ namespace SolvaRia
                 string sEvaDCosPromedio = "";
                 string sEvaDCostoComp = "";
                 string sEvaDCosRepos = "";
-                string sEvaIxFA;
+                string sEvaFecha;
 
 
                 //inicializar variable
@@ -653,12 +653,12 @@ namespace SolvaRia
                 OprEvaluador.EvalModificarSimbolo(ref PorcImpto2, ref sPorcImpuesto2);
                 OprEvaluador.EvalModificarSimbolo(ref Margen, ref sMargeArticulo);
                 OprEvaluador.EvalModificarSimbolo(ref MonedaArticulo, ref sMonedaArticulo);
-                sEvaIxFA = dFechaUltimaCompra.ToOADate().ToString();
-                OprEvaluador.EvalModificarSimbolo(ref FUCosto, ref sEvaIxFA);
-                sEvaIxFA = dFechaCambioPrecio.ToOADate().ToString();
-                OprEvaluador.EvalModificarSimbolo(ref FUPCambio, ref sEvaIxFA);
-                sEvaIxFA = dFechaAlta.ToOADate().ToString();
-                OprEvaluador.EvalModificarSimbolo(ref FechaAlta, ref sEvaIxFA);
+                sEvaFecha = dFechaUltimaCompra.ToOADate().ToString();
+                OprEvaluador.EvalModificarSimbolo(ref FUCosto, ref sEvaFecha);
+                sEvaFecha = dFechaCambioPrecio.ToOADate().ToString();
+                OprEvaluador.EvalModificarSimbolo(ref FUPCambio, ref sEvaFecha);
+                sEvaFecha = dFechaAlta.ToOADate().ToString();
+                OprEvaluador.EvalModificarSimbolo(ref FechaAlta, ref sEvaFecha);
 
                 // With a per-amount tax the evaluator's PL symbol gets the gross price, otherwise
                 // the net, to match how offer formulas are priced.
@@ -698,7 +698,7 @@ namespace SolvaRia
                 bool bErrorProc;
                 // Only one unit is evaluated here and no other lines are counted, so the quantity
                 // limit only blocks the offer when CANT_LIM is below 1 unit's worth.
-                bErrorProc = CalcularPrecioDeOferta(conexionDB2, bManejadorBaseDatos, OprEvaluador, CodigoDeCliente, sCodigo1Articulo, 1, UnidadDeSalida, sEvalCodContenido, 0, ref cPrecioOfer1, ref cPrecioOfer2, OfertaActiva); ;
+                bErrorProc = CalcularPrecioDeOferta(conexionDB2, bManejadorBaseDatos, OprEvaluador, CodigoDeCliente, sCodigo1Articulo, 1, UnidadDeSalida, sEvalCodContenido, 0, ref cPrecioOfer1, ref cPrecioOfer2, OfertaActiva);
                 conexionDB2.Close();
                 conexionDB2.Dispose();
 
@@ -727,7 +727,7 @@ namespace SolvaRia
                         // Discount percentage against the pre-offer gross. Example: 200 before,
                         // 150 after: (200-150)*100/200 = 25. Negative results (an offer above the
                         // price) are clamped to 0.
-                        cDescuentoAplicado = (cPrecioAntesOferta-cPrecioConImpto)*(decimal)100 / cPrecioAntesOferta;
+                        cDescuentoAplicado = (cPrecioAntesOferta-cPrecioConImpto) * 100 / cPrecioAntesOferta;
                     }
                     
                     if( cDescuentoAplicado < 0)
@@ -787,7 +787,7 @@ namespace SolvaRia
                 decimal cDescuentoCliente = 0;
                 decimal cPrecioElegido = 0, cPrecioElegidoConImp = 0;
                 decimal cChecCantVolum = 0;
-                double dFechaDeHoy = 0;
+                double dFechaOADate = 0;
                 
                 string sEvalCodContenido;
                 string sEquivalenciaUnidad = "";
@@ -886,7 +886,7 @@ namespace SolvaRia
                         string DCosPromedio = "CP";
                         string DCosRepos = "CR";
                         string CUCosto = "CUC";
-                        string c_Nombre = "DC";
+                        string c_Descuento = "DC";
                         string c_Saldo = "SA";
                         string FechaAltaCte = "FAC";
                         string FechaUltCompra= "FUCC";
@@ -913,15 +913,15 @@ namespace SolvaRia
                         OprEvaluador.EvalModificarSimbolo(ref PorcImp2, ref sPorcImpuesto2);
                         OprEvaluador.EvalModificarSimbolo(ref Marg, ref sMargeArticulo);
                         OprEvaluador.EvalModificarSimbolo(ref MonArticulo, ref sMonedaArticulo);
-                        dFechaDeHoy = dFechaUltimaCompra.ToOADate();
-                        string sEvaIxFA = System.Convert.ToString(dFechaDeHoy);
-                        OprEvaluador.EvalModificarSimbolo(ref FUCos, ref sEvaIxFA);
-                        dFechaDeHoy = dFechaCambioPrecio.ToOADate();
-                        sEvaIxFA = System.Convert.ToString(dFechaDeHoy);
-                        OprEvaluador.EvalModificarSimbolo(ref FUPCam, ref sEvaIxFA);
-                        dFechaDeHoy = dFechaAlta.ToOADate();
-                        sEvaIxFA = System.Convert.ToString(dFechaDeHoy);
-                        OprEvaluador.EvalModificarSimbolo(ref FecAlta, ref sEvaIxFA);
+                        dFechaOADate = dFechaUltimaCompra.ToOADate();
+                        string sEvaFecha = System.Convert.ToString(dFechaOADate);
+                        OprEvaluador.EvalModificarSimbolo(ref FUCos, ref sEvaFecha);
+                        dFechaOADate = dFechaCambioPrecio.ToOADate();
+                        sEvaFecha = System.Convert.ToString(dFechaOADate);
+                        OprEvaluador.EvalModificarSimbolo(ref FUPCam, ref sEvaFecha);
+                        dFechaOADate = dFechaAlta.ToOADate();
+                        sEvaFecha = System.Convert.ToString(dFechaOADate);
+                        OprEvaluador.EvalModificarSimbolo(ref FecAlta, ref sEvaFecha);
 
                         //++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++
                         //++ OBTENER LOS PRECIOS DEL ARTÍCULO DEL CATÁLOGO
@@ -1027,7 +1027,7 @@ namespace SolvaRia
                                 CalculaPrecioDelCliente(conexionDB, CodigoDeCliente, ref cPrecioCliente, ref cPrecioClienteConImp, 
                                     ref cDescuentoCliente, ref sSaldoCliente, ref sFechaAlta, ref sFechaUltCompra, ref sFechaUltPago);
                                 string sDescuentoCliente = Convert.ToString(cDescuentoCliente);
-                                OprEvaluador.EvalModificarSimbolo(ref c_Nombre, ref sDescuentoCliente);
+                                OprEvaluador.EvalModificarSimbolo(ref c_Descuento, ref sDescuentoCliente);
                                 OprEvaluador.EvalModificarSimbolo(ref c_Saldo, ref sSaldoCliente);
                                 OprEvaluador.EvalModificarSimbolo(ref FechaAltaCte, ref sFechaAlta);
                                 OprEvaluador.EvalModificarSimbolo(ref FechaUltCompra, ref sFechaUltCompra);
@@ -1156,7 +1156,7 @@ namespace SolvaRia
                                         // Example: 200 before and 170 charged gives
                                         // (200-170)*100/200 = 15%; a higher charged price is
                                         // clamped to 0.
-                                        cDescuentoAplicado = (cPrecioAntesOferta - cPrecioConImpto) * (decimal)100 / cPrecioAntesOferta;
+                                        cDescuentoAplicado = (cPrecioAntesOferta - cPrecioConImpto) * 100 / cPrecioAntesOferta;
                                     }
 
                                     if (cDescuentoAplicado < 0)
@@ -1264,7 +1264,7 @@ namespace SolvaRia
                 string sCosPromedio = "";
                 string sCosRepos = "";
                 string sCosUltCompra = "";
-                string sEvaIxFA;
+                string sEvaFecha;
 
                 DateTime dFechaUltimaCompra = new DateTime();
                 DateTime dFechaCambioPrecio = new DateTime();
@@ -1363,16 +1363,16 @@ namespace SolvaRia
                     OprEvaluador.EvalModificarSimbolo(ref sEvaCUCosto, ref sCosUltCompra);
 
                     dTmp = dFechaUltimaCompra.ToOADate();
-                    sEvaIxFA = System.Convert.ToString(dTmp);
-                    OprEvaluador.EvalModificarSimbolo(ref sEvaFUCosto, ref sEvaIxFA);
+                    sEvaFecha = System.Convert.ToString(dTmp);
+                    OprEvaluador.EvalModificarSimbolo(ref sEvaFUCosto, ref sEvaFecha);
 
                     dTmp = dFechaCambioPrecio.ToOADate();
-                    sEvaIxFA = System.Convert.ToString(dTmp);
-                    OprEvaluador.EvalModificarSimbolo(ref sEvaFUPCambio, ref sEvaIxFA);
+                    sEvaFecha = System.Convert.ToString(dTmp);
+                    OprEvaluador.EvalModificarSimbolo(ref sEvaFUPCambio, ref sEvaFecha);
 
                     dTmp = dFechaAlta.ToOADate();
-                    sEvaIxFA = System.Convert.ToString(dTmp);
-                    OprEvaluador.EvalModificarSimbolo(ref sEvaFAA, ref sEvaIxFA);
+                    sEvaFecha = System.Convert.ToString(dTmp);
+                    OprEvaluador.EvalModificarSimbolo(ref sEvaFAA, ref sEvaFecha);
 
                     //'++CALCULAR EL PRECIO CON LA FÓRMULA DE LA LISTA
                     sEvalFormula = ConvFecha(sEvalAux, OprEvaluador);
@@ -1462,7 +1462,7 @@ namespace SolvaRia
 
                 decimal cTmp = 0;
                 decimal cTmpIVA = 0;
-                double dFechaDeHoy = 0;
+                double dFechaOADate = 0;
 
                 cTmp = cPrecioSinImpuesto;
                 cTmpIVA = cPrecioConImpuesto;
@@ -1471,13 +1471,13 @@ namespace SolvaRia
                 sSaldoClienteParaEvaluador = "0";
                 
                 string sCadena = "SELECT POR_DES,SAL_CLI,FEC_ING,FEC_UVEN,FEC_UPAG FROM tblCatClientes WHERE COD_CLI=@p0;";
-                System.Data.DataTable tuplaCbas = new System.Data.DataTable();
-                tuplaCbas = ConsultaTabla(conexionDB, sCadena, sCodigoDelCliente);
-                if (tuplaCbas.Rows.Count != 0)
+                System.Data.DataTable tuplaCliente = new System.Data.DataTable();
+                tuplaCliente = ConsultaTabla(conexionDB, sCadena, sCodigoDelCliente);
+                if (tuplaCliente.Rows.Count != 0)
                 {
-                    if( tuplaCbas.Rows[0]["POR_DES"] != null && tuplaCbas.Rows[0]["POR_DES"].ToString() != "")
+                    if( tuplaCliente.Rows[0]["POR_DES"] != null && tuplaCliente.Rows[0]["POR_DES"].ToString() != "")
                     {
-                        cDescuentoDelCliente = Convert.ToDecimal(tuplaCbas.Rows[0]["POR_DES"].ToString());
+                        cDescuentoDelCliente = Convert.ToDecimal(tuplaCliente.Rows[0]["POR_DES"].ToString());
                         if (cDescuentoDelCliente > 0)
                         {
                             //'++ Si el articulo tiene impuesto independiente este se resta del neto para calcular el descuento
@@ -1522,40 +1522,40 @@ namespace SolvaRia
 
                     }
 
-                    if( tuplaCbas.Rows[0]["SAL_CLI"] != null && tuplaCbas.Rows[0]["SAL_CLI"].ToString() != "")
+                    if( tuplaCliente.Rows[0]["SAL_CLI"] != null && tuplaCliente.Rows[0]["SAL_CLI"].ToString() != "")
                     {
-                        sSaldoClienteParaEvaluador = tuplaCbas.Rows[0]["SAL_CLI"].ToString();
+                        sSaldoClienteParaEvaluador = tuplaCliente.Rows[0]["SAL_CLI"].ToString();
                     }
 
                     // A missing date is passed to the evaluator as "0" (OA date zero), not as an
                     // empty string.
-                    dFechaDeHoy = 0;
-                    if (tuplaCbas.Rows[0]["FEC_ING"] != null && tuplaCbas.Rows[0]["FEC_ING"].ToString() != "")
+                    dFechaOADate = 0;
+                    if (tuplaCliente.Rows[0]["FEC_ING"] != null && tuplaCliente.Rows[0]["FEC_ING"].ToString() != "")
                     {
-                        DateTime fechaTmp = Convert.ToDateTime(tuplaCbas.Rows[0]["FEC_ING"]);
-                        dFechaDeHoy = fechaTmp.ToOADate();
+                        DateTime fechaTmp = Convert.ToDateTime(tuplaCliente.Rows[0]["FEC_ING"]);
+                        dFechaOADate = fechaTmp.ToOADate();
                     }
                     // The dates go to the evaluator as OA date numbers so that offer formulas can
                     // compare them with the numbers that ConvFecha produces.
-                    sFechaAltaParaEvaluador = dFechaDeHoy.ToString();
+                    sFechaAltaParaEvaluador = dFechaOADate.ToString();
 
-                    dFechaDeHoy = 0;
-                    if (tuplaCbas.Rows[0]["FEC_UVEN"] != null && tuplaCbas.Rows[0]["FEC_UVEN"].ToString() != "")
+                    dFechaOADate = 0;
+                    if (tuplaCliente.Rows[0]["FEC_UVEN"] != null && tuplaCliente.Rows[0]["FEC_UVEN"].ToString() != "")
                     {
-                        DateTime fechaTmp = Convert.ToDateTime(tuplaCbas.Rows[0]["FEC_UVEN"]);
-                        dFechaDeHoy = fechaTmp.ToOADate();
+                        DateTime fechaTmp = Convert.ToDateTime(tuplaCliente.Rows[0]["FEC_UVEN"]);
+                        dFechaOADate = fechaTmp.ToOADate();
                     }
-                    sFechaUltCompraParaEvaluador = dFechaDeHoy.ToString();
+                    sFechaUltCompraParaEvaluador = dFechaOADate.ToString();
 
-                    dFechaDeHoy = 0;
-                    if (tuplaCbas.Rows[0]["FEC_UPAG"] != null && tuplaCbas.Rows[0]["FEC_UPAG"].ToString() != "")
+                    dFechaOADate = 0;
+                    if (tuplaCliente.Rows[0]["FEC_UPAG"] != null && tuplaCliente.Rows[0]["FEC_UPAG"].ToString() != "")
                     {
-                        dFechaDeHoy = Convert.ToDateTime(tuplaCbas.Rows[0]["FEC_UPAG"]).ToOADate();
+                        dFechaOADate = Convert.ToDateTime(tuplaCliente.Rows[0]["FEC_UPAG"]).ToOADate();
                     }
-                    sFechaUltPagoEvaluador = dFechaDeHoy.ToString();
+                    sFechaUltPagoEvaluador = dFechaOADate.ToString();
 
                 }
-                tuplaCbas.Dispose();
+                tuplaCliente.Dispose();
    
             }
 
@@ -1588,12 +1588,12 @@ namespace SolvaRia
                
             }
 
-            private static bool CalcularPrecioDeOferta(System.Data.Common.DbConnection conexionDB, byte ManejadorBD, LansaNix DelfinDll,
+            private static bool CalcularPrecioDeOferta(System.Data.Common.DbConnection conexionDB, byte ManejadorBD, LansaNix OprEvaluador,
                 string sCodigoDelCliente, string sCodigoDeArticulo, decimal cCantidadDelArticulo, string sUnidadDelArticulo, string sEquivalenciaDeUnidad,
                 decimal cCantidadTotalOferta, ref decimal cPrecioSinImpuestoOferta, ref decimal cPrecioConImpuestoOferta)
             {
                 bool bRes = false;
-                bRes = CalcularPrecioDeOferta(conexionDB, ManejadorBD, DelfinDll, sCodigoDelCliente, sCodigoDeArticulo, cCantidadDelArticulo, sUnidadDelArticulo,
+                bRes = CalcularPrecioDeOferta(conexionDB, ManejadorBD, OprEvaluador, sCodigoDelCliente, sCodigoDeArticulo, cCantidadDelArticulo, sUnidadDelArticulo,
                     sEquivalenciaDeUnidad, cCantidadTotalOferta, ref cPrecioSinImpuestoOferta, ref cPrecioConImpuestoOferta, "");
                 return bRes;
             }
@@ -1604,7 +1604,7 @@ namespace SolvaRia
             /// values for the comparison, and they are replaced by zero unless an offer qualifies.
             /// Writes the static sCodigoOferta and bArticuloEstaOfertado as side effects.
             /// </summary>
-            private static bool CalcularPrecioDeOferta(System.Data.Common.DbConnection conexionDB, byte ManejadorBD, LansaNix DelfinDll,
+            private static bool CalcularPrecioDeOferta(System.Data.Common.DbConnection conexionDB, byte ManejadorBD, LansaNix OprEvaluador,
                 string sCodigoDelCliente, string sCodigoDeArticulo, decimal cCantidadDelArticulo, string sUnidadDelArticulo, string sEquivalenciaDeUnidad,
                 decimal cCantidadTotalOferta, ref decimal cPrecioSinImpuestoOferta, ref decimal cPrecioConImpuestoOferta, string sCodigoDeOferta)
             {
@@ -1759,10 +1759,10 @@ namespace SolvaRia
                                 if (bLimiteExcedido == false)
                                 {
                                     //'++ EVALUAMOS SI LA OFERTA CUMPLE LOS CRITERIOS DE FECHA, HORA, DIA, ETCETERA
-                                    sEvaFecha = ConvFecha(sContenidoEval, DelfinDll);
-                                    sMensajeEval = DelfinDll.EvalEvaluar(ref sEvaFecha, ref iManejadorEvaluador1, ref iManejadorEvaluador2, ref sEvalMensaje);
+                                    sEvaFecha = ConvFecha(sContenidoEval, OprEvaluador);
+                                    sMensajeEval = OprEvaluador.EvalEvaluar(ref sEvaFecha, ref iManejadorEvaluador1, ref iManejadorEvaluador2, ref sEvalMensaje);
 
-                                    if (sEvalMensaje == "" && iManejadorEvaluador2 != DelfinDll.C_NULO)
+                                    if (sEvalMensaje == "" && iManejadorEvaluador2 != OprEvaluador.C_NULO)
                                     {
                                         // The evaluator returns the offer price before percentage
                                         // taxes but including any per-amount tax, so that amount
@@ -1870,36 +1870,36 @@ namespace SolvaRia
         /// literal becomes a number such as 43831. Returns "" when any string token is not a date,
         /// which makes the whole formula empty.
         /// </summary>
-        private static string ConvFecha(string sFormu, LansaNix DelfinDll)
+        private static string ConvFecha(string sFormu, LansaNix OprEvaluador)
         {
             string _ConvFecha = "";
             DateTime dFecha;
             double dFechaOADate=0;
         
-            DelfinDll.EvalInitLex(ref sFormu);
+            OprEvaluador.EvalInitLex(ref sFormu);
             do {
-                DelfinDll.EvalGetToken();
+                OprEvaluador.EvalGetToken();
                 // Character 13 marks the end of the token stream; it is checked both here and in
                 // the loop condition so the terminator is never added to the output.
-                if (DelfinDll.EvalToken != Convert.ToChar(13))
+                if (OprEvaluador.EvalToken != Convert.ToChar(13))
                 {
-                    if (DelfinDll.EvalToken == DelfinDll.C_STRING)
+                    if (OprEvaluador.EvalToken == OprEvaluador.C_STRING)
                     {
                         try
                         {
-                            dFecha = Convert.ToDateTime(DelfinDll.EvalContenido);
+                            dFecha = Convert.ToDateTime(OprEvaluador.EvalContenido);
 
                         }catch(Exception){
-                            return ""; ;
+                            return "";
                         }
 
                         dFechaOADate = dFecha.ToOADate();
                         _ConvFecha = _ConvFecha + " " + dFechaOADate.ToString();
                     }else{
-                        _ConvFecha = _ConvFecha + " " + DelfinDll.EvalContenido;
+                        _ConvFecha = _ConvFecha + " " + OprEvaluador.EvalContenido;
                     }
                 }                
-            } while (DelfinDll.EvalToken != Convert.ToChar(13));
+            } while (OprEvaluador.EvalToken != Convert.ToChar(13));
             return _ConvFecha;
 
         }

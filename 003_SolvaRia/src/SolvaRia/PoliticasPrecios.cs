@@ -113,7 +113,6 @@ namespace SolvaRia
                 
                 Boolean bTruncarPrecio = false;
                 Boolean bImpuestoGravable1 = false;
-                Boolean bImpuestoGravable2 = false;
                 byte bytDecimalesBasePrecio = 0;
                 byte bytDecimalesParaPrecio = 0;
                 // The tax rates go to the static fields that PorcentajeImpuesto1 and
@@ -286,22 +285,22 @@ namespace SolvaRia
                         return;
                     }
                     //CALCULAMOS EL IMPUESTO SIGUIENDO LOS PARAMETROS
-                    decimal PrecioSinImpuesto = cPrecioSinImpuesto;
+                    decimal decCalculo = cPrecioSinImpuesto;
                     //CASO 1 (IMPUESTO 1 GRAVABLE)
                     if ((Impuesto1EsGravable == true) && (PorcentajeDeImpuesto2 != 0))
                     {
                         //CALCULAMOS EL IMPUESTO1, Y REDONDEAMOS, ESTO PARA OBTENER EL PRECIO CALCULADO COMO SE MUESTRA EN LA PANTALLA,
                         //SE REDONDEA A 4 PARA CUANDO SE TENGAN PARAMETROS DONDE SE MUESTRE PRECIOS EN 4 DECIMALES
-                        PrecioSinImpuesto = Math.Round(PrecioSinImpuesto * (1 + (PorcentajeDeImpuesto1/100)), 4);
+                        decCalculo = Math.Round(decCalculo * (1 + (PorcentajeDeImpuesto1/100)), 4);
                         //CALCULAMOS EL IMPUESTO2, Y REDONDEAMOS, ESTO PARA OBTENER EL PRECIO CALCULADO COMO SE MUESTRA EN LA PANTALLA,
-                        PrecioSinImpuesto = Math.Round(PrecioSinImpuesto * (1 + (PorcentajeDeImpuesto2/100)), 4);
+                        decCalculo = Math.Round(decCalculo * (1 + (PorcentajeDeImpuesto2/100)), 4);
                     }
                     //CASO 2 
                     else
                     {
-                        PrecioSinImpuesto = Math.Round(PrecioSinImpuesto * (1 + ((PorcentajeDeImpuesto1 + PorcentajeDeImpuesto2) / 100)),4);
+                        decCalculo = Math.Round(decCalculo * (1 + ((PorcentajeDeImpuesto1 + PorcentajeDeImpuesto2) / 100)),4);
                     }
-                    PoliticasPrecios.cPrecioConImpuesto = PrecioSinImpuesto;
+                    PoliticasPrecios.cPrecioConImpuesto = decCalculo;
                     //SALIMOS DE LA FUNCION
                     return;
                 }
