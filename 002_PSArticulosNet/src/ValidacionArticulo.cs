@@ -98,8 +98,8 @@ namespace PS_ArticulosNet
         public enum PSValidacionDeArticulo
         {
             /// <summary>
-            /// The numeric values are the case labels in ValidacionDeArticulo, so renumbering
-            /// changes which check runs.
+            /// COM callers pass these values as numbers, so renumbering changes which check runs
+            /// for them.
             /// </summary>
             Ninguno = 0,
             Existe = 1,
@@ -413,7 +413,7 @@ namespace PS_ArticulosNet
         /// <returns>True o False</returns>
         public bool AplicaAlDia(byte DiaLunes, byte DiaMartes, byte DiaMiercoles, byte DiaJueves, byte DiaViernes, byte DiaSabado, byte DiaDomingo, DateTime FechaValidar)
         {
-            bool iRegreso = false;
+            bool bRegreso = false;
             DayOfWeek iDiaDeSemana = DayOfWeek.Sunday;
             iDiaDeSemana = FechaValidar.DayOfWeek;
             // A date whose weekday flag is 0 never matches.
@@ -421,28 +421,28 @@ namespace PS_ArticulosNet
             {
                 case DayOfWeek.Monday:
                     // Any nonzero flag counts as active, not only 1.
-                    if (DiaLunes != 0) iRegreso = true;
+                    if (DiaLunes != 0) bRegreso = true;
                     break;
                 case DayOfWeek.Tuesday:
-                    if (DiaMartes != 0) iRegreso = true;
+                    if (DiaMartes != 0) bRegreso = true;
                     break;
                 case DayOfWeek.Wednesday:
-                    if (DiaMiercoles != 0) iRegreso = true;
+                    if (DiaMiercoles != 0) bRegreso = true;
                     break;
                 case DayOfWeek.Thursday:
-                    if (DiaJueves != 0) iRegreso = true;
+                    if (DiaJueves != 0) bRegreso = true;
                     break;
                 case DayOfWeek.Friday:
-                    if (DiaViernes != 0) iRegreso = true;
+                    if (DiaViernes != 0) bRegreso = true;
                     break;
                 case DayOfWeek.Saturday:
-                    if (DiaSabado != 0) iRegreso = true;
+                    if (DiaSabado != 0) bRegreso = true;
                     break;
                 case DayOfWeek.Sunday:
-                    if (DiaDomingo != 0) iRegreso = true;
+                    if (DiaDomingo != 0) bRegreso = true;
                     break;
             }
-            return iRegreso;
+            return bRegreso;
         }
         /// <summary>
         /// Determina si un segmento pertenece o no a un segmentable determinado
@@ -888,48 +888,48 @@ namespace PS_ArticulosNet
             string sMensaje = "";
             // The message is chosen before the query runs, but it is copied to sMensajeDevuelto
             // only when the result is true. A false result leaves the previous message in place.
-            switch (Convert.ToInt16(OpcionDeValidacion))
+            switch (OpcionDeValidacion)
             {
-                case 2:
+                case PSValidacionDeArticulo.EsArticuloReservado:
                     sMensaje = "Artículo reservado";
                     break;
-                case 5:
+                case PSValidacionDeArticulo.EsServicio:
                     sMensaje = "El código pertenece a un servicio";
                     break;
-                case 6:
+                case PSValidacionDeArticulo.EsTiempoAire:
                     sMensaje = "El código pertenece a recarga electrónica de tiempo aire";
                     break;
-                case 7:
+                case PSValidacionDeArticulo.EsPaquete:
                     sMensaje = "El Artículo es paquete";
                     break;
-                case 8:
+                case PSValidacionDeArticulo.EstaEnPaquete:
                     sMensaje = "El Artículo pertenece a un paquete.";
                     break;              
-                case 9:
+                case PSValidacionDeArticulo.EsPaqueteDependiente:
                     sMensaje = "El artículo es un paquete dependiente. No puede ser inventariado";
                     break;              
-                case 11:
+                case PSValidacionDeArticulo.EsRecetaBase:
                     sMensaje = "El código pertenece a una receta base";
                     break;
-                case 12:
+                case PSValidacionDeArticulo.EsRecetaModificable:
                     sMensaje = "El código pertenece a una receta modificable";
                     break;
-                case 13:
+                case PSValidacionDeArticulo.EsSegmento:
                     sMensaje = "El artículo es segmento";
                     break;
-                case 14:
+                case PSValidacionDeArticulo.EsSegmentable:
                     sMensaje = "El artículo es segmentable";
                     break;
-                case 23:
+                case PSValidacionDeArticulo.EsPaquetePromocion:
                     sMensaje = "El Artículo es paquete";
                     break;
-                case 24:
+                case PSValidacionDeArticulo.EstaEnPaquetePromo:
                     sMensaje = "El Artículo pertenece a un paquete";
                     break;
-                case 20:
+                case PSValidacionDeArticulo.EnAgrupaBloqueada:
                     sMensaje = "El artículo pertenece a una agrupación bloqueada";
                     break;
-                case 21:
+                case PSValidacionDeArticulo.EnAgrupaPermCambiaPrecio:
                     sMensaje = "El artículo pertenece a una agrupación bloqueada que permite cambio de precios";
                     break;
             }
@@ -944,12 +944,12 @@ namespace PS_ArticulosNet
             }
             string strSQL = "";
             System.Data.DataTable dtRecords = new System.Data.DataTable();
-            switch (Convert.ToInt16(OpcionDeValidacion))
+            switch (OpcionDeValidacion)
             {
-                case 1:
+                case PSValidacionDeArticulo.Existe:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "';";
                     break;
-                case 2:
+                case PSValidacionDeArticulo.EsArticuloReservado:
                     if (CodigoDeArticulo == "VTADIA" ||
                         CodigoDeArticulo == "DEPURADO" ||
                         CodigoDeArticulo == "PSECOMISION" ||
@@ -959,57 +959,57 @@ namespace PS_ArticulosNet
                         Resultado = true;
                     }
                     break;
-                case 3:
+                case PSValidacionDeArticulo.EstaCaducidadActiva:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (ART_CAD<>0);";
                     break;
-                case 4:
+                case PSValidacionDeArticulo.EsProducto:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (COD_TIPO=1);";
                     break;
-                case 5:
+                case PSValidacionDeArticulo.EsServicio:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (ES_SERVICIO<>0);";
                     break;
-                case 6:
+                case PSValidacionDeArticulo.EsTiempoAire:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblMontosTA WHERE CLAVE_TA='" + TextoSql(sCodigoPpalArticulo) + "';"; 
                     break;
-                case 7:
+                case PSValidacionDeArticulo.EsPaquete:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (ART_PAQ<>0);"; 
                     break;
-                case 8:
+                case PSValidacionDeArticulo.EstaEnPaquete:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblRenPaquetes WHERE COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "';";
                     break;
-                case 9:
+                case PSValidacionDeArticulo.EsPaqueteDependiente:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblEncPaquetes WHERE (COD1_PAQ='" + TextoSql(sCodigoPpalArticulo) + "') AND (ES_DEPEND=1);";
                     break;
-                case 10:
+                case PSValidacionDeArticulo.EstaEnPaqueteDependiente:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblEncPaquetes INNER JOIN tblRenPaquetes ON tblEncPaquetes.COD1_PAQ=tblRenPaquetes.COD1_PAQ WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (ES_DEPEND=1);";
                     break;
-                case 11:
+                case PSValidacionDeArticulo.EsRecetaBase:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblEncPaquetes WHERE (COD1_PAQ='" + TextoSql(sCodigoPpalArticulo) + "') AND (REC_BASE<>0);";
                     break;
-                case 12:
+                case PSValidacionDeArticulo.EsRecetaModificable:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblEncPaquetes WHERE (COD1_PAQ='" + TextoSql(sCodigoPpalArticulo) + "') AND (REC_MODIF<>0);";
                     break;
-                case 13:
+                case PSValidacionDeArticulo.EsSegmento:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (COD_TIPO=3);";
                     break;
-                case 14:
+                case PSValidacionDeArticulo.EsSegmentable:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (COD_TIPO=2);";
                     break;
-                case 15:
+                case PSValidacionDeArticulo.VentaSoloUnidadBase:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (VTA_SOLOBASE=1);";
                     break;
-                case 16:
+                case PSValidacionDeArticulo.VentaPermitida:
                     // For VentaPermitida, every VTA_SOLOBASE value except 2 allows the sale.
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblCatArticulos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (VTA_SOLOBASE<>2);";
                     break;
-                case 17:
+                case PSValidacionDeArticulo.EsMercancia_y_Consignacion:
                     // For EsMercancia_y_Consignacion, the type codes 1, 4, 5 and 6 count.
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblArtTiposAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (COD_TIP IN(1,4,5,6));";
                     break;
-                case 18:
+                case PSValidacionDeArticulo.EsMercancia:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblArtTiposAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (COD_TIP = 1);";
                     break;
-                case 19:
+                case PSValidacionDeArticulo.EsSoloMercancia:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblArtTiposAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (COD_TIP = 1);";
                     // For SoloMercancia the result is true only when the item has type 1 and no
                     // type above 1. For example, types {1} give true, and types {1,4} give false.
@@ -1037,12 +1037,12 @@ namespace PS_ArticulosNet
                     }
                     strSQL = "";
                     break;
-                case 20:
+                case PSValidacionDeArticulo.EnAgrupaBloqueada:
                     // For EnAgrupaBloqueada, both BLOQ_CAMBIO and BLOQ_PCIO must be nonzero in the
                     // same grouping.
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblGpoArticulos INNER JOIN tblCatAgrupacionArt ON tblGpoArticulos.COD_AGR=tblCatAgrupacionArt.COD_AGR WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND ((BLOQ_CAMBIO<>0) AND (BLOQ_PCIO<>0));";
                     break;
-                case 21:
+                case PSValidacionDeArticulo.EnAgrupaPermCambiaPrecio:
                     // For EnAgrupaPermCambiaPrecio the result is true only when the item is in at
                     // least one grouping with BLOQ_PCIO=0 and in none with BLOQ_PCIO nonzero.
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblGpoArticulos INNER JOIN tblCatAgrupacionArt ON tblGpoArticulos.COD_AGR=tblCatAgrupacionArt.COD_AGR WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (BLOQ_PCIO=0);";                    
@@ -1070,7 +1070,7 @@ namespace PS_ArticulosNet
                     }
                     strSQL = "";
                     break;
-                case 22:
+                case PSValidacionDeArticulo.EnAgrupacionLibre:
                     // For EnAgrupacionLibre the result starts as true. It turns false when any
                     // grouping of the item has either lock set, so an item in no grouping counts
                     // as free.
@@ -1087,16 +1087,17 @@ namespace PS_ArticulosNet
                     dtRecords.Clear();
                     strSQL = "";
                     break;
-                case 23:
+                case PSValidacionDeArticulo.EsPaquetePromocion:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblEncPaquetes WHERE (COD1_PAQ='" + TextoSql(sCodigoPpalArticulo) + "') AND (ES_DEPEND=2);";
                     break;
-                case 24:
+                case PSValidacionDeArticulo.EstaEnPaquetePromo:
                     strSQL = "SELECT COUNT(*) AS CAMPO_VAL FROM tblEncPaquetes INNER JOIN tblRenPaquetes ON tblEncPaquetes.COD1_PAQ=tblRenPaquetes.COD1_PAQ WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "') AND (ES_DEPEND=2);";
                     break;
             }
-            // Cases 2, 19, 21 and 22 compute their own result and leave strSQL empty, so this
-            // shared count query is skipped for them. Ninguno, and any value without a case, also
-            // run no query and return false.
+            // EsArticuloReservado, EsSoloMercancia, EnAgrupaPermCambiaPrecio and EnAgrupacionLibre
+            // compute their own result and leave strSQL empty, so this shared count query is
+            // skipped for them. Ninguno, and any value without a case, also run no query and
+            // return false.
             if (strSQL.Length > 0)
             {
                 dtRecords = PS_ConexionArtNet.Conexiones.DevuelveDataTable(myConexion, strSQL);
@@ -1138,12 +1139,11 @@ namespace PS_ArticulosNet
             sCodigoArticulo = CodigoDeArticulo;
             sCodigoPpalArticulo = CodigoPrincipalArticulo(CadenaDeConexion,sCodigoArticulo);
 
-            // The case numbers match the PSValidacionDeMovimientos values. A value without a case
-            // builds no query and returns false.
-            switch (Convert.ToInt16(OpcionDeValidacion))
+            // A value without a case builds no query and returns false.
+            switch (OpcionDeValidacion)
             {
                 // Parámetro de validación: Devuelve true si existe algún movimiento
-                case 0:
+                case PSValidacionDeMovimientos.Hay_Movimientos:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     u_strSQL3 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
@@ -1152,31 +1152,31 @@ namespace PS_ArticulosNet
                     u_strSQL6 = "SELECT COUNT(*) AS REGISTROS FROM tblComprasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de almacén
-                case 1:
+                case PSValidacionDeMovimientos.Hay_MovimientosDeAlmacen:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     u_strSQL3 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen capas de costos.
-                case 2:
+                case PSValidacionDeMovimientos.Hay_CapasDeCostos:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblCostos WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblAdicionalCapas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de entradas a almacén
-                case 3:
+                case PSValidacionDeMovimientos.Hay_EntradasDeAlmacen:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen INNER JOIN tblGralAlmacen ON tblRenAlmacen.REF_MOV=tblGralAlmacen.REF_MOV AND CON_GRL='EALM' WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de salidas a almacén.
-                case 4:
+                case PSValidacionDeMovimientos.Hay_SalidasDeAlmacen:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenAlmacen INNER JOIN tblGralAlmacen ON tblRenAlmacen.REF_MOV=tblGralAlmacen.REF_MOV AND CON_GRL='SALM' WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen ventas.
-                case 5:
+                case PSValidacionDeMovimientos.Hay_Ventas:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblRenVentas WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     u_strSQL2 = "SELECT COUNT(*) AS REGISTROS FROM tblFacturasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
                 // Parámetro de validación: Devuelve true si existen movimientos de compras.
-                case 6:
+                case PSValidacionDeMovimientos.Hay_Compras:
                     u_strSQL = "SELECT COUNT(*) AS REGISTROS FROM tblComprasRen WHERE (COD1_ART='" + TextoSql(sCodigoPpalArticulo) + "');";
                     break;
             }
