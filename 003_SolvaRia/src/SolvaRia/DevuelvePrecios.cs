@@ -513,7 +513,7 @@ namespace SolvaRia
                 decimal cPrecioConImpto = 0;
                 decimal cPrecioOfer1 = 0;
                 decimal cPrecioOfer2 = 0;
-                string sEvalCodContenido = "";
+                string sEquivalenciaUnidad = "";
                 DateTime dFechaUltimaCompra = new DateTime();
                 DateTime dFechaCambioPrecio = new DateTime();
                 DateTime dFechaAlta = new DateTime();
@@ -627,7 +627,7 @@ namespace SolvaRia
                     if (UnidadDeSalida.Length == 0)
                         UnidadDeSalida = tuplaUndCosPrec.Rows[0]["COD_UND"].ToString();
 
-                    sEvalCodContenido = tuplaUndCosPrec.Rows[0]["EQV_UND"].ToString();
+                    sEquivalenciaUnidad = tuplaUndCosPrec.Rows[0]["EQV_UND"].ToString();
                 }
                 
                 tuplaUndCosPrec.Dispose();
@@ -698,7 +698,7 @@ namespace SolvaRia
                 bool bErrorProc;
                 // Only one unit is evaluated here and no other lines are counted, so the quantity
                 // limit only blocks the offer when CANT_LIM is below 1 unit's worth.
-                bErrorProc = CalcularPrecioDeOferta(conexionDB2, bManejadorBaseDatos, OprEvaluador, CodigoDeCliente, sCodigo1Articulo, 1, UnidadDeSalida, sEvalCodContenido, 0, ref cPrecioOfer1, ref cPrecioOfer2, OfertaActiva);
+                bErrorProc = CalcularPrecioDeOferta(conexionDB2, bManejadorBaseDatos, OprEvaluador, CodigoDeCliente, sCodigo1Articulo, 1, UnidadDeSalida, sEquivalenciaUnidad, 0, ref cPrecioOfer1, ref cPrecioOfer2, OfertaActiva);
                 conexionDB2.Close();
                 conexionDB2.Dispose();
 
@@ -789,7 +789,7 @@ namespace SolvaRia
                 decimal cChecCantVolum = 0;
                 double dFechaOADate = 0;
                 
-                string sEvalCodContenido;
+                string sCodigoPrincipal;
                 string sEquivalenciaUnidad = "";
                 string sConsulta;
            
@@ -815,8 +815,8 @@ namespace SolvaRia
 
                 PS_Articulos.Articulo Articulo = new PS_Articulos.Articulo();
 
-                sEvalCodContenido = CodigoDeArticulo;
-                lOk = Articulo.DefinicionArticulo(CadenaDeConexion, ref sEvalCodContenido);
+                sCodigoPrincipal = CodigoDeArticulo;
+                lOk = Articulo.DefinicionArticulo(CadenaDeConexion, ref sCodigoPrincipal);
                 if (lOk == false)
                 {
                     DevuelvePrecios.sMensajeDevuelto = "Artículo no Encontrado: " + CodigoDeArticulo;
@@ -825,7 +825,7 @@ namespace SolvaRia
                 else
                 {
                     b_RecargaTiempoAire = Articulo.EsRecargaDeTiempoAire;
-                    sEvalCodContenido = Articulo.CodigoPrincipalArticulo;
+                    sCodigoPrincipal = Articulo.CodigoPrincipalArticulo;
                     sCodigo1Articulo = Articulo.CodigoPrincipalArticulo;
                     sDescripcion1Articulo = Articulo.Descripcion1Articulo;
                     cTipoDeCambioArticulo = Articulo.TipoDeCambio;
@@ -929,7 +929,7 @@ namespace SolvaRia
 
                         sConsulta = "SELECT PRE_UND,PRE_IVA,COD_UND,EQV_UND,COS_PRO,COS_UCO,COS_REP,IMPTO_IMP,PCIO_PUNTOS FROM tblUndCosPreArt " +
                                                         "WHERE ((COD1_ART=@p0) AND COD_UND=@p1);";
-                        tuplaUndPreCos = ConsultaTabla(conexionDB, sConsulta, sEvalCodContenido, UnidadSalida);
+                        tuplaUndPreCos = ConsultaTabla(conexionDB, sConsulta, sCodigoPrincipal, UnidadSalida);
 
                         // The returned message says "inventory unit", but the query looks for the
                         // unit that was asked for or derived.
@@ -1013,7 +1013,7 @@ namespace SolvaRia
                             
                                 // Starts from the catalogue prices, so with list 1 or no list row
                                 // the catalogue price stays.
-                                DevuelvePrecioDeLista(conexionDB, sEvalCodContenido, UnidadSalida, CodListaPrecios, ref cPrecioLista, ref cPrecioListaConImp, cTipoDeCambioArticulo);                        
+                                DevuelvePrecioDeLista(conexionDB, sCodigoPrincipal, UnidadSalida, CodListaPrecios, ref cPrecioLista, ref cPrecioListaConImp, cTipoDeCambioArticulo);                        
                             
                                 //++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++++
                                 //++ CALCULAR EL PRECIO IMPLICITO CON EL DESCUENTO DEL CLIENTE
@@ -1043,7 +1043,7 @@ namespace SolvaRia
                                 if (CantidadDeArticulo> 1)
                                 {
                                     sConsulta = "SELECT PRE_ART,PRE_IVA,CAN_VOL FROM tblPrecVolum WHERE COD1_ART=@p0 AND COD_UND=@p1 ORDER BY CAN_VOL;";
-                                    tuplaPrecioVol = ConsultaTabla(conexionDB, sConsulta, sEvalCodContenido, UnidadSalida);
+                                    tuplaPrecioVol = ConsultaTabla(conexionDB, sConsulta, sCodigoPrincipal, UnidadSalida);
                                     if(tuplaPrecioVol.Rows.Count>0)
                                     {
                                         // Rows are sorted with the smallest CAN_VOL first; the
@@ -1081,7 +1081,7 @@ namespace SolvaRia
                                 // The quantity already in other lines is passed on, so the offer
                                 // limit counts the whole sale.
                                 if (CalcularPrecioDeOferta(conexionDB, bManejadorBaseDatos, OprEvaluador, CodigoDeCliente, 
-                                    sEvalCodContenido, CantidadDeArticulo, UnidadSalida, sEquivalenciaUnidad, 
+                                    sCodigoPrincipal, CantidadDeArticulo, UnidadSalida, sEquivalenciaUnidad, 
                                     SumaArticuloEnOtrasPartidas, ref cPrecioOfer1, ref cPrecioOfer2) == false)
                                 {
                                     bResError = 5;
@@ -1182,7 +1182,7 @@ namespace SolvaRia
                                 // A new instance is used, but the fields are static, so its
                                 // results land in the same shared state that this object's
                                 // properties read.
-                                oDevuelvePrecios.CalculaPrecios_Impuestos(CadenaDeConexion, sEvalCodContenido, cPrecioConImpto, cImpuestoPorImporte, cPorcentajeImpuesto1, cPorcentajeImpuesto2, bImpuestoGravable, bImpuesto1EsIntegrado, bImpuesto2EsIntegrado, iCodigoImpuesto1, iCodigoImpuesto2);
+                                oDevuelvePrecios.CalculaPrecios_Impuestos(CadenaDeConexion, sCodigoPrincipal, cPrecioConImpto, cImpuestoPorImporte, cPorcentajeImpuesto1, cPorcentajeImpuesto2, bImpuestoGravable, bImpuesto1EsIntegrado, bImpuesto2EsIntegrado, iCodigoImpuesto1, iCodigoImpuesto2);
                                 cCantidadArticulo = CantidadDeArticulo;
                             }
 
@@ -1634,8 +1634,8 @@ namespace SolvaRia
                 string sClaveDeLaOferta = "";
                 string sContenidoEval = "";
                 string sMensajeEval = "";
-                string sEvaFecha = "";
-                string sEvalMensaje = "";
+                string sEvalFormula = "";
+                string sEvalError = "";
                 string sClaveParaOfertaUnidades = "";
               
                 
@@ -1759,10 +1759,10 @@ namespace SolvaRia
                                 if (bLimiteExcedido == false)
                                 {
                                     //'++ EVALUAMOS SI LA OFERTA CUMPLE LOS CRITERIOS DE FECHA, HORA, DIA, ETCETERA
-                                    sEvaFecha = ConvFecha(sContenidoEval, OprEvaluador);
-                                    sMensajeEval = OprEvaluador.EvalEvaluar(ref sEvaFecha, ref iManejadorEvaluador1, ref iManejadorEvaluador2, ref sEvalMensaje);
+                                    sEvalFormula = ConvFecha(sContenidoEval, OprEvaluador);
+                                    sMensajeEval = OprEvaluador.EvalEvaluar(ref sEvalFormula, ref iManejadorEvaluador1, ref iManejadorEvaluador2, ref sEvalError);
 
-                                    if (sEvalMensaje == "" && iManejadorEvaluador2 != OprEvaluador.C_NULO)
+                                    if (sEvalError == "" && iManejadorEvaluador2 != OprEvaluador.C_NULO)
                                     {
                                         // The evaluator returns the offer price before percentage
                                         // taxes but including any per-amount tax, so that amount
